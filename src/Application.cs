@@ -5,13 +5,10 @@ using System.Diagnostics;
 using System.IO;
 using System.Threading;
 using System.Windows.Forms;
-using Leap.Timesheet.Communications;
 using Leap.Timesheet.Common;
 using Leap.Timesheet.ObjectModel.AuditTrail;
 using Leap.Timesheet.ObjectModel.Events;
 using Leap.Timesheet.ObjectModel.Interface;
-using SvcLib.Timesheet;
-using PrintStyle = Leap.Timesheet.ObjectModel.Events.PrintStyle;
 namespace Leap.Timesheet.ObjectModel
 {
 	/// <summary>

@@ -171,7 +171,7 @@ namespace Leap.Timesheet.ObjectModel
   
         #region IEnumerable Members
 
-        public IEnumerator GetEnumerator()
+        public IEnumerator<T> GetEnumerator()
         {
             return _list.GetEnumerator();
         }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using Leap.Timesheet.Client.Core;
 using Leap.Timesheet.Client.Data;
-using Leap.Timesheet.Client.Data.AutoText;
 
 namespace Leap.Timesheet.ObjectModel
 {

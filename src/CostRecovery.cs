@@ -12,7 +12,6 @@ using System.Linq;
 using Leap.Timesheet.Common;
 
 using Leap.Timesheet.Client.Data.Base;
-using Leap.Timesheet.Client.Data.Enums;
 using Leap.Timesheet.Client.Data.BusinessObjects;
 using Leap.Timesheet.Client.Core;
 
@@ -1849,7 +1848,7 @@ namespace Leap.Timesheet.ObjectModel
 
                 // In Local mode the dirty flag is left set, so the row is saved again once a
                 // server becomes reachable.
-                if (Application.Instance.ServerDetector.ServerStatus == ServerStatus.Local)
+                if (Application.Instance.ServerDetector.ServerStatus == ServerStatus.OFFLINE)
                 {
                     m_IsSynchronising = false;
                 }
@@ -1865,7 +1864,7 @@ namespace Leap.Timesheet.ObjectModel
             // VersionOnServer is still queued for upload.
             if (!IsSynchronized && IsSavedLocally)
             {
-                if (Application.Instance.ServerDetector.ServerStatus != ServerStatus.Local)
+                if (Application.Instance.ServerDetector.ServerStatus != ServerStatus.OFFLINE)
                 {
                     if (Application.Instance.ServerDetector.ServerStatus == ServerStatus.LAC)
                     {

@@ -2,7 +2,6 @@ using System;
 using System.Xml.Serialization;
 using System.Xml;
 using Leap.Timesheet.ObjectModel.DataObjects;
-using Leap.Timesheet.ObjectModel.Interfaces;
 
 namespace Leap.Timesheet.ObjectModel
 {

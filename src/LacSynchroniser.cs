@@ -8,18 +8,11 @@ using System.Net;
 using System.Collections.Generic;
 using Leap.Timesheet.Common;
 using Leap.Timesheet.Client.Core;
-using Leap.Timesheet.Client.Data.DataAccess;
-using Leap.Timesheet.Common.Model;
 using Leap.Timesheet.ObjectModel.DataObjects;
-using Leap.Timesheet.ObjectModel.DataObjects.Client;
 using Leap.Timesheet.ObjectModel.DataObjects.Server;
-using Leap.Timesheet.ObjectModel.ServiceHelpers;
-using Leap.Timesheet.ObjectModel.ServiceHelpers.EntityTranslators;
 
 using Leap.Timesheet.ObjectModel.AuditTrail;
-using Leap.Timesheet.Common.RemotingHelpers;
 using Leap.Timesheet.Client.Data.BusinessObjects;
-using Leap.Timesheet.ObjectModel.Database;
 
 #endregion
 
@@ -766,7 +759,7 @@ namespace Leap.Timesheet.ObjectModel
                                     if (timeEntry != null)
                                         if (timeEntry.ExternalId == teForEachRecord.Id)
                                         {
-                                            if (timeEntry.TimerState != TimerState.Stopped)
+                                            if (timeEntry.TimerState != TimeEntryTimerState.None)
                                                 timeEntry.SaveTempEntry(teForEachRecord);
                                             else
                                             {
@@ -794,7 +787,7 @@ namespace Leap.Timesheet.ObjectModel
                                         storedTe.IsSynchronising = false;
                                         storedTe.ClearTempBuffer();
 
-                                        if (storedTe.TimerState == TimerState.Stopped)
+                                        if (storedTe.TimerState == TimeEntryTimerState.None)
                                             storedTe.UpdateTimeEntryKeys(teForEachRecord);
                                         else
                                         {
@@ -1072,12 +1065,12 @@ namespace Leap.Timesheet.ObjectModel
                                 if (!timeEntry.UUIDString.Equals(timerEntryTmp.UUIDString))
                                 {
                                     if (!timeEntry.IsSynchronising)
-                                        if (timeEntry.TimerState != TimerState.Stopped)
+                                        if (timeEntry.TimerState != TimeEntryTimerState.None)
                                             timeEntry.Save(false);
                                 }
                             }
                             else if (!timeEntry.IsSynchronising)
-                                if (timeEntry.TimerState != TimerState.Stopped)
+                                if (timeEntry.TimerState != TimeEntryTimerState.None)
                                     timeEntry.Save(false);
                         }
                     }
@@ -1444,11 +1437,11 @@ namespace Leap.Timesheet.ObjectModel
                         // The expense type decides the kind of activity. An unset type is an
                         // ordinary cost recovery, and any other type besides supplier order is a
                         // personal expense.
-                        if(costRecovery.PersonalExpense == Enums.ExpenseType.SupplierOrder)
+                        if(costRecovery.PersonalExpense == ExpenseType.SupplierOrder)
                         {
                             recentRecords.Add(new CostRecoveryRecentActivity(costRecovery, RecentActivityType.SupplierOrder));
                         }
-                        else if(costRecovery.PersonalExpense == Enums.ExpenseType.Unset)
+                        else if(costRecovery.PersonalExpense == ExpenseType.Sundry)
                         {
                             recentRecords.Add(new CostRecoveryRecentActivity(costRecovery, RecentActivityType.CostRecovery));
                         }

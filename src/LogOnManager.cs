@@ -132,7 +132,7 @@ namespace Leap.Timesheet.ObjectModel
 		{
 			try
 			{
-				if (ServerDetector.ServerStatus!=ServerStatus.None)
+				if (ServerDetector.ServerStatus!=ServerStatus.OFFLINE)
 				{
 					LogOn();
 				}
@@ -175,7 +175,7 @@ namespace Leap.Timesheet.ObjectModel
 					}
                     
 				var committedConnectionId = -1;	
-				while (committedConnectionId <= 0 && ServerDetector.ServerStatus != ServerStatus.None)
+				while (committedConnectionId <= 0 && ServerDetector.ServerStatus != ServerStatus.OFFLINE)
 				{
 					if (ServerDetector.ServerStatus == ServerStatus.LAC)
 					{	

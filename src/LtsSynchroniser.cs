@@ -3,13 +3,11 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using Leap.Timesheet.ObjectModel.DataObjects.Server;
-using Leap.Timesheet.ObjectModel.DataObjects.LacDataObjects;
 using Leap.Timesheet.Common;
 using Leap.Timesheet.Synchronisation.Receiver;
 using System.Configuration;
 
 using Leap.Timesheet.Client.Data;
-using Leap.Timesheet.Client.Data.CollectionClasses;
 using NHibernate;
 using NHibernate.Criterion;
 
@@ -350,7 +348,7 @@ namespace Leap.Timesheet.ObjectModel
         {
             lock (_synchronisationLock)
             {
-                if (_application.ServerDetector.ServerStatus == ServerStatus.Released)
+                if (_application.ServerDetector.ServerStatus == ServerStatus.PTS)
                 {
                     // The lockout mode is refreshed before the check, so a server switching to
                     // lockout stops this cycle.
@@ -1591,7 +1589,7 @@ namespace Leap.Timesheet.ObjectModel
                     {
                         // Rows with no timer are only refreshed with the server keys and never
                         // sent, which matches SaveTimeEntriesToServer skipping them.
-                        if (activeRow.TimerState == TimerState.TimerNotSet)// if timerstate is not dynamic - dont bother comparing
+                        if (activeRow.TimerState == TimeEntryTimerState.None)// if timerstate is not dynamic - dont bother comparing
                         {
                             activeRow.ClearTempBuffer();
                             activeRow.UpdateTimeEntryKeys(oServerEntry);
@@ -1699,7 +1697,7 @@ namespace Leap.Timesheet.ObjectModel
 
                         if (timeEntryFromOurSync != null)
                         {
-                            if (timeEntryFromOurSync.TimerState == TimerState.TimerNotSet)
+                            if (timeEntryFromOurSync.TimerState == TimeEntryTimerState.None)
                             {
                                 timeEntryFromOurSync.ClearTempBuffer();
                                 timeEntryFromOurSync.UpdateTimeEntryKeys(oServerEntry);
@@ -1794,7 +1792,7 @@ namespace Leap.Timesheet.ObjectModel
                             {
                                 if (!tsTEntry.UUIDString.Equals(activeRow.UUIDString)
                                     && !tsTEntry.WaitingForResponse
-                                    && tsTEntry.TimerState != TimerState.TimerNotSet)
+                                    && tsTEntry.TimerState != TimeEntryTimerState.None)
                                 {
                                     tsTEntry.Save(false);
                                 }
@@ -1802,7 +1800,7 @@ namespace Leap.Timesheet.ObjectModel
                             else
                             {
                                 if (!tsTEntry.WaitingForResponse
-                                    && tsTEntry.TimerState != TimerState.TimerNotSet)
+                                    && tsTEntry.TimerState != TimeEntryTimerState.None)
                                 {
                                     tsTEntry.Save(false);
                                 }
@@ -1909,7 +1907,7 @@ namespace Leap.Timesheet.ObjectModel
                             timeEntryToSynch.Synchronize();
 
                             TimeEntryEntity timeEntryEntity = EntityTranslatorService.TranslateTsToLLBL(timeEntryToSynch);
-                            Client.Core.BusinessLogic.SaveTimeEntry(timeEntryEntity);
+                            Leap.Timesheet.Client.Core.BusinessLogic.SaveTimeEntry(timeEntryEntity);
                             bSaveCompleted = true;
                         }
                         else
@@ -1949,7 +1947,7 @@ namespace Leap.Timesheet.ObjectModel
                                     timeEntryToSynch.Synchronize();
 
                                     TimeEntryEntity oTimeEntryEntity = EntityTranslatorService.TranslateTsToLLBL(timeEntryToSynch);
-                                    Client.Core.BusinessLogic.SaveTimeEntry(oTimeEntryEntity);
+                                    Leap.Timesheet.Client.Core.BusinessLogic.SaveTimeEntry(oTimeEntryEntity);
                                 }
                             }
                         }
@@ -2013,7 +2011,7 @@ namespace Leap.Timesheet.ObjectModel
                             costRecoveryToSynch.Synchronized();
 
                             CostRecoveryEntity costRecoveryEntity = EntityTranslatorService.TranslateTsToLLBL(costRecoveryToSynch);
-                            Client.Core.BusinessLogic.SaveCostRecovery(costRecoveryEntity);
+                            Leap.Timesheet.Client.Core.BusinessLogic.SaveCostRecovery(costRecoveryEntity);
                             bSaveCompleted = true;
                         }
                         else
@@ -2049,7 +2047,7 @@ namespace Leap.Timesheet.ObjectModel
                                     costRecoveryToSynch.Synchronized();
 
                                     CostRecoveryEntity oCostRecoveryEntity = EntityTranslatorService.TranslateTsToLLBL(costRecoveryToSynch);
-                                    Client.Core.BusinessLogic.SaveCostRecovery(oCostRecoveryEntity);
+                                    Leap.Timesheet.Client.Core.BusinessLogic.SaveCostRecovery(oCostRecoveryEntity);
                                 }
                             }
                         }
@@ -2126,13 +2124,13 @@ namespace Leap.Timesheet.ObjectModel
                     {
                         LaCostRecovery item = recentCostRecoveryMultiple.CostRecoveries[i];
                         CostRecovery costRecovery = item.ToCostRecovery(this.Owner);
-                        // SupplierOrder and None map to their own activity types; every other
+                        // SupplierOrder and Sundry map to their own activity types; every other
                         // expense type counts as a personal expense.
                         if (costRecovery.PersonalExpense == ExpenseType.SupplierOrder)
                         {
                             recentCostRecoveriesLs.Add(new CostRecoveryRecentActivity(costRecovery, RecentActivityType.SupplierOrder));
                         }
-                        else if (costRecovery.PersonalExpense == ExpenseType.None)
+                        else if (costRecovery.PersonalExpense == ExpenseType.Sundry)
                         {
                             recentCostRecoveriesLs.Add(new CostRecoveryRecentActivity(costRecovery, RecentActivityType.CostRecovery));
                         }

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Leap.Timesheet.ObjectModel.Singleton;
-using Leap.Timesheet.ObjectModel.Collections;
 using System.Windows.Forms;
 
 namespace Leap.Timesheet.ObjectModel

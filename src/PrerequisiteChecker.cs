@@ -1,8 +1,6 @@
 using System;
-using Leap.Timesheet.Client.Core.Patch;
 using Leap.Timesheet.Client.Data;
 using Leap.Timesheet.Common;
-using Leap.Timesheet.Common.Encrypt;
 
 namespace Leap.Timesheet.ObjectModel
 {

@@ -2,7 +2,6 @@ using System;
 using System.Windows.Forms;
 using System.Xml.Serialization;
 using Leap.Timesheet.Common;
-using Leap.Timesheet.Common.Properties;
 
 namespace Leap.Timesheet.ObjectModel
 {

@@ -1,5 +1,4 @@
 using System;
-using Leap.Timesheet.ObjectModel.Singleton;
 using Leap.Timesheet.Common;
 using System.Windows.Forms;
 

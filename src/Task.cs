@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Leap.Timesheet.ObjectModel.Singleton;
 
 namespace Leap.Timesheet.ObjectModel
 {

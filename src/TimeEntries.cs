@@ -303,11 +303,11 @@ namespace Leap.Timesheet.ObjectModel
 
                         // Running timers are handled even when the entry is otherwise clean, so no
                         // timer is left active after shutdown.
-                        if (timeEntry.IsDirty || !timeEntry.IsSynchronized || timeEntry.TimerState == TimerState.Active)
+                        if (timeEntry.IsDirty || !timeEntry.IsSynchronized || timeEntry.TimerState == TimeEntryTimerState.Active)
                         {
                             LogHelper.LogInfo("TimeEntries.OnClosing() - Saving 'dirty' TimeEntry with ID:" + timeEntry.Id);
                             //if any timer is still running stop all the timers
-                            if (timeEntry.TimerState == TimerState.Active)
+                            if (timeEntry.TimerState == TimeEntryTimerState.Active)
                                 timeEntry.StopTimerOnClosing();
 
                             if (save)
@@ -407,7 +407,7 @@ namespace Leap.Timesheet.ObjectModel
                 {
                     // With the single-active setting on, starting one timer pauses every other
                     // entry's timer.
-                    if (timeEntry.TimerState == TimerState.Active && _application.UserSettings.SingleActive)
+                    if (timeEntry.TimerState == TimeEntryTimerState.Active && _application.UserSettings.SingleActive)
                         PauseAllTimeEntries(timeEntry);
                 }
             }

@@ -12,7 +12,6 @@ using System.Windows.Forms;
 using Leap.Timesheet.Client.Core;
 using Leap.Timesheet.Client.Data.BusinessObjects;
 using Leap.Timesheet.Common;
-using Leap.Timesheet.Client.Data.CollectionClasses;
 using System.Security.Cryptography;
 using System.ServiceModel;
 
@@ -787,7 +786,7 @@ namespace Leap.Timesheet.ObjectModel
                     Id = resultId;
                 }
 
-                if (Application.Instance.ServerDetector.ServerStatus == ServerStatus.None)
+                if (Application.Instance.ServerDetector.ServerStatus == ServerStatus.OFFLINE)
                 {
                     // This means that the above save to local database occured in the background thread so nothing has been updated
                     // on the server. If that is the case, set the IsSynchronising flag to false so that it can be sent off to the server
@@ -837,7 +836,7 @@ namespace Leap.Timesheet.ObjectModel
 
                 if (!isLockedOut)
                 {
-                    if (Application.Instance.ServerDetector.ServerStatus != ServerStatus.None)
+                    if (Application.Instance.ServerDetector.ServerStatus != ServerStatus.OFFLINE)
                     {
                         // An entry whose timer is running is not sent, because its elapsed seconds
                         // are still changing. It is sent after the timer stops and the entry is

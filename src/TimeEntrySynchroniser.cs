@@ -438,7 +438,7 @@ namespace Leap.Timesheet.ObjectModel
                                 // A running timer keeps its own elapsed time; overwriting it
                                 // mid-run would make the two sides fight, so only stopped or
                                 // paused counterparts are updated.
-                                if (Source2.TimerState != TimeEntryTimerState.Running)
+                                if (Source2.TimerState != TimeEntryTimerState.Active)
                                 {
                                     Source2.SetElapseTime(Source.Elapsed);
                                     // Elapsed and ElapsedOld are set together so both sides hold
@@ -449,7 +449,7 @@ namespace Leap.Timesheet.ObjectModel
                             }
                             else if (Source == Source2) //got the staff, copy to souce in Incomplete
                             {
-                                if (Source1.TimerState != TimeEntryTimerState.Running)
+                                if (Source1.TimerState != TimeEntryTimerState.Active)
                                 {
                                     Source1.SetElapseTime(Source.Elapsed);
                                     Source1.SetElapseTimeOld(Source.ElapsedOld);
@@ -469,7 +469,7 @@ namespace Leap.Timesheet.ObjectModel
                                     if (Source1 != null)
                                     {
                                         KeyValuePair<TimeEntry, TimeEntry> kp = new KeyValuePair<TimeEntry, TimeEntry>(Source, Source1);
-                                        if (Source1.TimerState != TimeEntryTimerState.Running)
+                                        if (Source1.TimerState != TimeEntryTimerState.Active)
                                         {
                                             Source1.SetElapseTime(Source.Elapsed);
                                             Source1.SetElapseTimeOld(Source.ElapsedOld);
@@ -483,7 +483,7 @@ namespace Leap.Timesheet.ObjectModel
                                         Source1 = new TimeEntry(wi, false, Source);
                                         KeyValuePair<TimeEntry, TimeEntry> kp = new KeyValuePair<TimeEntry, TimeEntry>(Source, Source1);
                                         wi.WorkSheetData.TimeEntries.Add(Source1);
-                                        if (Source1.TimerState != TimeEntryTimerState.Running)
+                                        if (Source1.TimerState != TimeEntryTimerState.Active)
                                         {
                                             Source1.SetElapseTime(Source.Elapsed);
                                             Source1.SetElapseTimeOld(Source.ElapsedOld);
@@ -504,7 +504,7 @@ namespace Leap.Timesheet.ObjectModel
                                     if (Source2 != null)
                                     {
                                         KeyValuePair<TimeEntry, TimeEntry> kp = new KeyValuePair<TimeEntry, TimeEntry>(Source, Source2);
-                                        if (Source2.TimerState != TimeEntryTimerState.Running)
+                                        if (Source2.TimerState != TimeEntryTimerState.Active)
                                         {
                                             Source2.SetElapseTime(Source.Elapsed);
                                             Source2.SetElapseTimeOld(Source.ElapsedOld);
@@ -557,7 +557,7 @@ namespace Leap.Timesheet.ObjectModel
                                 // Each branch only acts when the states differ, so calls that
                                 // bounce back from the counterpart stop after one step instead of
                                 // looping.
-                                if (Source.TimerState == TimeEntryTimerState.Running && Source2.TimerState != TimeEntryTimerState.Running)
+                                if (Source.TimerState == TimeEntryTimerState.Active && Source2.TimerState != TimeEntryTimerState.Active)
                                 {
                                     Source2.StartTimer();
                                 }
@@ -574,7 +574,7 @@ namespace Leap.Timesheet.ObjectModel
                             }
                             else if (Source == Source2) //got the staff, copy to souce in Incomplete
                             {
-                                    if (Source.TimerState == TimeEntryTimerState.Running && Source1.TimerState != TimeEntryTimerState.Running)
+                                    if (Source.TimerState == TimeEntryTimerState.Active && Source1.TimerState != TimeEntryTimerState.Active)
                                     {
                                         Source1.StartTimer();
                                     }
@@ -601,11 +601,11 @@ namespace Leap.Timesheet.ObjectModel
                                     {
                                         KeyValuePair<TimeEntry, TimeEntry> kp = new KeyValuePair<TimeEntry, TimeEntry>(Source, Source1);
                                         //update the destination
-                                            if (Source.TimerState == TimeEntryTimerState.Running && Source1.TimerState != TimeEntryTimerState.Running)
+                                            if (Source.TimerState == TimeEntryTimerState.Active && Source1.TimerState != TimeEntryTimerState.Active)
                                             {
                                                 Source1.StartTimer();
                                             }
-                                            else if (Source.TimerState != TimeEntryTimerState.Running && Source1.TimerState == TimeEntryTimerState.Running)
+                                            else if (Source.TimerState != TimeEntryTimerState.Active && Source1.TimerState == TimeEntryTimerState.Active)
                                             {
                                                 Source1.StopTimer();
                                             }
@@ -623,11 +623,11 @@ namespace Leap.Timesheet.ObjectModel
                                     {
                                         KeyValuePair<TimeEntry, TimeEntry> kp = new KeyValuePair<TimeEntry, TimeEntry>(Source, Source2);
                                         //update the destination
-                                            if (Source.TimerState == TimeEntryTimerState.Running && Source2.TimerState != TimeEntryTimerState.Running)
+                                            if (Source.TimerState == TimeEntryTimerState.Active && Source2.TimerState != TimeEntryTimerState.Active)
                                             {
                                                 Source2.StartTimer();
                                             }
-                                            else if (Source.TimerState != TimeEntryTimerState.Running && Source2.TimerState == TimeEntryTimerState.Running)
+                                            else if (Source.TimerState != TimeEntryTimerState.Active && Source2.TimerState == TimeEntryTimerState.Active)
                                             {
                                                 Source2.StopTimer();
                                             }

@@ -4,7 +4,6 @@ using System.Linq;
 using Leap.Timesheet.Client.Core;
 using Leap.Timesheet.Client.Data.BusinessObjects;
 using Leap.Timesheet.Common;
-using Leap.Timesheet.ObjectModel.Collections;
 using Leap.Timesheet.ObjectModel.Events;
 
 namespace Leap.Timesheet.ObjectModel

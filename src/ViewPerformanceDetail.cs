@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Threading;
 using Leap.Timesheet.Common;
-using Leap.Timesheet.ObjectModel.Validation.Rules;
 
 namespace Leap.Timesheet.ObjectModel
 {

@@ -1,7 +1,6 @@
 using System;
 using System.ComponentModel;
 using System.Reflection;
-using Leap.Timesheet.Client.Data.DataSetTableAdapters;
 using Leap.Timesheet.Common;
 using Leap.Timesheet.Client.Data;
 

@@ -1,0 +1,9 @@
+namespace Leap.Timesheet.ObjectModel
+{
+    /// <summary>
+    /// Marks a grid row that is a cost recovery.
+    /// </summary>
+    public interface ICostRecovery
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace Leap.Timesheet.ObjectModel
+{
+    /// <summary>
+    /// Marks a grid row that is a time entry.
+    /// </summary>
+    public interface ITimeEntry
+    {
+    }
+}
