@@ -32,9 +32,9 @@ namespace Leap.Timesheet.Client.Data
         /// <summary>
         /// The connection string for the database file; native SQLite takes '/' separators only.
         /// </summary>
-        public static string ConnectionString
+        private static string ConnectionString
         {
-            get { return "Data Source=" + DatabasePath.Replace('\\', '/') + ";Version=3;BinaryGUID=False"; }
+            get { return "Data Source=" + DatabasePath.Replace('\\', '/') + ";Version=3;BinaryGUID=False;Enlist=N"; }
         }
 
         private static ISessionFactory SessionFactory
@@ -154,6 +154,9 @@ namespace Leap.Timesheet.Client.Data
                 db.Dialect<SQLiteDialect>();
                 db.ConnectionString = ConnectionString;
             });
+            // Plain ADO.NET transactions: the driver cannot take part in System.Transactions.
+            configuration.SetProperty(NHibernate.Cfg.Environment.TransactionStrategy,
+                typeof(NHibernate.Transaction.AdoNetTransactionFactory).AssemblyQualifiedName);
             configuration.AddMapping(mapper.CompileMappingForAllExplicitlyAddedEntities());
             return configuration.BuildSessionFactory();
         }

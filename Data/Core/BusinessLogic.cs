@@ -129,7 +129,7 @@ namespace Leap.Timesheet.Client.Core
             {
                 ICriterion missing = Restrictions.Or(
                     Restrictions.And(NotPositive("MatterId"), NotTrue("IsFirmCost")),
-                    NotPositive("Total"));
+                    NotPositive("Total", 0m));
 
                 using (ISession session = DOHelper.OpenSession())
                 {
@@ -204,9 +204,9 @@ namespace Leap.Timesheet.Client.Core
                 Restrictions.Lt("DateStart", end.Date.AddDays(1)));
         }
 
-        private static ICriterion NotPositive(string property)
+        private static ICriterion NotPositive(string property, object zero = null)
         {
-            return Restrictions.Or(Restrictions.IsNull(property), Restrictions.Le(property, 0));
+            return Restrictions.Or(Restrictions.IsNull(property), Restrictions.Le(property, zero ?? 0));
         }
 
         private static ICriterion NotTrue(string property)

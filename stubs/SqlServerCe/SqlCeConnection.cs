@@ -1,6 +1,5 @@
 // Stand-in for SQL Server Compact (System.Data.SqlServerCe): the connection hands on to SQLite through Mono.Data.Sqlite.
 using System.Data;
-using System.Data.Common;
 using System.Text.RegularExpressions;
 using Mono.Data.Sqlite;
 
@@ -34,9 +33,9 @@ namespace System.Data.SqlServerCe
         /// </summary>
         public void Open()
         {
-            _connection.Open();
             try
             {
+                _connection.Open();
                 using (var command = new SqliteCommand("PRAGMA schema_version", _connection))
                 {
                     command.ExecuteScalar();
@@ -70,7 +69,7 @@ namespace System.Data.SqlServerCe
         {
             Match match = Regex.Match(connectionString ?? string.Empty, @"Data Source\s*=\s*([^;]*)", RegexOptions.IgnoreCase);
             string path = match.Success ? match.Groups[1].Value.Trim() : string.Empty;
-            return "Data Source=" + path.Replace('\\', '/') + ";Version=3;BinaryGUID=False";
+            return "Data Source=" + path.Replace('\\', '/') + ";Version=3;BinaryGUID=False;Enlist=N";
         }
     }
 }

@@ -1,5 +1,4 @@
 // Stand-in for SQL Server Compact (System.Data.SqlServerCe): the engine's file upgrade, done on SQLite.
-using Mono.Data.Sqlite;
 
 namespace System.Data.SqlServerCe
 {
