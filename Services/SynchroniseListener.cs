@@ -172,6 +172,7 @@ namespace Leap.Timesheet.Synchronisation.Receiver
             request.Timeout = timeoutMs;
             request.ReadWriteTimeout = timeoutMs;
             request.KeepAlive = false;
+            request.Proxy = null;
             request.ContentLength = bytes.Length;
             if (action == "Poll")
             {
