@@ -1,0 +1,83 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Threading;
+using Leap.Timesheet.ObjectModel;
+using Leap.Timesheet.Shell;
+using Mono.Data.Sqlite;
+using Xunit;
+using App = Leap.Timesheet.ObjectModel.Application;
+
+namespace Leap.Timesheet.Tests
+{
+    /// <summary>
+    /// Closing ends the process, so it runs in a process of its own: this test assembly started as
+    /// a program (Driver.Main), sharing the server replacement of the test process.
+    /// </summary>
+    [Collection("Application")]
+    public class ClosingTests
+    {
+        private readonly ShellSession _session;
+
+        public ClosingTests(ShellSession session)
+        {
+            _session = session;
+        }
+
+        [Fact]
+        public void ClosingTheWindowSavesTheEditedEntryAndLogsOff()
+        {
+            string config = Path.Combine(_session.Environment.Root, "closing");
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Shell.Tests.exe") + "\" bruno bruno-pass \"Closing note\"")
+            {
+                UseShellExecute = false, RedirectStandardOutput = true
+            };
+            start.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
+            start.EnvironmentVariables["TMPDIR"] = _session.Environment.TempDir;
+            string uuid;
+            using (Process program = Process.Start(start))
+            {
+                uuid = program.StandardOutput.ReadLine();
+                Assert.True(program.WaitForExit(90000), "the program ends");
+                Assert.Equal(0, program.ExitCode);
+            }
+
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(config, "Timesheet", Path.GetFileName(Client.Data.DOHelper.DatabasePath)) + ";Version=3"))
+            {
+                connection.Open();
+                var command = new SqliteCommand("SELECT Description FROM TimeEntry WHERE lower(Uuid) = lower(@uuid)", connection);
+                command.Parameters.AddWithValue("@uuid", uuid);
+                Assert.Equal("Closing note", command.ExecuteScalar());
+            }
+
+            // The licence allows two users at once and the test process holds one seat: a third
+            // user gets in only if the closed program gave its seat back.
+            LaLogOnResponse third = App.Instance.LaDataProvider.LogOn("chen", "chen-pass", Environment.MachineName);
+            Assert.NotNull(third);
+            App.Instance.LaDataProvider.LogOff(3);
+        }
+    }
+
+    /// <summary>
+    /// The closing test's program: starts the client as Program does, logs on through the startup
+    /// form as the given staff member, edits a new entry without leaving it, prints its id and
+    /// closes the main window.
+    /// </summary>
+    public static class Driver
+    {
+        public static int Main(string[] args)
+        {
+            var ui = new Thread(() => Program.Run(new string[0])) { IsBackground = true };
+            ui.SetApartmentState(ApartmentState.STA);
+            ui.Start();
+            ShellSession.LogOn(args[0], args[1]);
+            TimeEntry entry = ShellTests.NewEntry();
+            Ui.Type(Ui.Main.TimeGrid, entry, "Description", args[2]);
+            Console.WriteLine(entry.UUIDString);
+            Console.Out.Flush();
+            Ui.Do(() => Ui.Main.Close());
+            Thread.Sleep(120000);
+            return 1;
+        }
+    }
+}
