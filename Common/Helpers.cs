@@ -19,14 +19,19 @@ namespace Leap.Timesheet.Common
 	public static class Null
 	{
 		/// <summary>
-		/// The value a property holds when nothing was entered: an empty string, the default of a
-		/// value type, else null.
+		/// The value a property holds when nothing was entered: the type's static Empty (an empty
+		/// string, an empty matter or task), else the default of a value type, else null.
 		/// </summary>
 		public static object GetNull(PropertyInfo property)
 		{
 			Type type = property.PropertyType;
-			if (type == typeof(string))
-				return string.Empty;
+			const BindingFlags flags = BindingFlags.Public | BindingFlags.Static;
+			FieldInfo field = type.GetField("Empty", flags);
+			if (field != null && field.FieldType == type)
+				return field.GetValue(null);
+			PropertyInfo empty = type.GetProperty("Empty", flags);
+			if (empty != null && empty.PropertyType == type)
+				return empty.GetValue(null, null);
 			return type.IsValueType && Nullable.GetUnderlyingType(type) == null ? Activator.CreateInstance(type) : null;
 		}
 	}

@@ -81,6 +81,7 @@ namespace Leap.Timesheet.Tests
         {
             ShowRange(DateTime.Today.AddDays(-7), DateTime.Today);
             TimeEntry entry = NewEntry();
+            Ui.WaitFor(() => Grid.CurrentCell != null && Grid.CurrentCell.OwningColumn.Name == "MatterNumber", "focus on the first empty column");
             Ui.Type(Grid, entry, "MatterNumber", "2026-0002");
             Assert.Equal("2026-0002", entry.Matter.FileNumber);
             Ui.Type(Grid, entry, "Description", "Call with the other side");
