@@ -55,7 +55,7 @@ namespace Leap.Timesheet.Providers
                             return;
                         }
                         g.DrawString(field.Key, bold, Brushes.Black, area.Left, y);
-                        g.DrawString(field.Value, font, Brushes.Black, new RectangleF(area.Left + headerWidth, y, area.Width - headerWidth, height));
+                        g.DrawString(field.Value, font, Brushes.Black, new RectangleF(area.Left + headerWidth, y, area.Width - headerWidth, area.Bottom - y));
                         y += height;
                         if (++line == blocks[block].Count)
                         {
