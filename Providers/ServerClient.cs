@@ -31,10 +31,17 @@ namespace Leap.Timesheet.Providers
             _service = service;
         }
 
+        private static string _errorMessage = string.Empty;
+
         /// <summary>
-        /// The server's message for the last refused call; empty after a call that was answered.
+        /// The server's message for the last refused call of any service (the object model reads the accounting
+        /// provider's ErrorMessage after a licence refusal from either server); empty after a call that was answered.
         /// </summary>
-        public string ErrorMessage { get; private set; } = string.Empty;
+        public string ErrorMessage
+        {
+            get { return _errorMessage; }
+            private set { _errorMessage = value; }
+        }
 
         public static XElement Arg(string name, object value)
         {

@@ -39,6 +39,10 @@ namespace Leap.Timesheet.Shell
             app.MainForm = main;
             app.StartupUI = startup;
             app.NotifySplashScreenClosed = startup.CloseSafe;
+            // The worksheets load from the local database when activated, which Start does only
+            // after checking, patching or upgrading it; without this they stay empty on a later
+            // start until entries are downloaded again.
+            app.IsDatabaseReady = true;
             // A request to create a slip, e.g. <Timesheet><PerformAction>...; sent after the first
             // synchronisation.
             if (args.Length > 0)

@@ -23,6 +23,7 @@ namespace Leap.Timesheet.Shell
         private readonly AutoTextComponent _autoText;
         private readonly Action<Action> _ui;
         private Func<List<IRow>> _rows = () => new List<IRow>();
+        private Func<IRow> _activeRow = () => null;
         private Action<IRow> _setActiveRow = row => { };
         private Action<Column> _setActiveColumn = column => { };
         private Action<string> _find = text => { };
@@ -66,8 +67,8 @@ namespace Leap.Timesheet.Shell
             EditingControlShowing += OnEditingControlShowing;
             CellEndEdit += (sender, e) =>
             {
-                Column column = ColumnAt(e.ColumnIndex);
-                if (column != null && column.ColumnType != ColumnType.MatterColumn && column.ColumnType != ColumnType.TaskColumn && column.ColumnType != ColumnType.PaymentColumn)
+                // Only a text cell's editor has AutoText (not a combo or check box, nor a find cell).
+                if (_autoText.TextComponent != null)
                     _autoText.ProcessAutoTextLeave();
                 _autoText.TextComponent = null;
             };
@@ -78,6 +79,13 @@ namespace Leap.Timesheet.Shell
                     _app.UpdateTimerStatus();
             };
             DataError += (sender, e) => e.ThrowException = false;
+            // A width the user drags is the model's, which saves it with the column layout.
+            ColumnWidthChanged += (sender, e) =>
+            {
+                Column column = ColumnAt(e.Column.Index);
+                if (!_obeying && column != null)
+                    column.Width = e.Column.Width;
+            };
         }
 
         /// <summary>
@@ -103,7 +111,7 @@ namespace Leap.Timesheet.Shell
         {
             _unbind();
             EventHandler loaded = (sender, e) => Ui(Reload);
-            EventHandler<DataEventArgs<IRow>> changed = (sender, e) => Ui(Recount);
+            EventHandler<DataEventArgs<IRow>> changed = (sender, e) => Ui(Reload);
             EventHandler<DataEventArgs<IRow>> refreshed = (sender, e) => Ui(() => RefreshRow(e.Data));
             EventHandler<DataEventArgs<IRow>> focused = (sender, e) => Ui(() => FocusRow(e.Data));
             EventHandler<DataEventArgs<int>> columnFocused = (sender, e) => Ui(() => FocusColumn(e.Data));
@@ -121,6 +129,7 @@ namespace Leap.Timesheet.Shell
             grid.EditSelectedCellText += edit;
             grid.NotifyGetSelectedTimeEntries = SelectedModelRows;
             _rows = () => grid.Rows;
+            _activeRow = () => grid.ActiveRow;
             _setActiveRow = row => grid.ActiveRow = row;
             _setActiveColumn = column => grid.ActiveColumn = column;
             _find = grid.ProcessFind;
@@ -145,7 +154,7 @@ namespace Leap.Timesheet.Shell
         {
             _unbind();
             EventHandler loaded = (sender, e) => Ui(Reload);
-            EventHandler<DataEventArgs<IRow>> changed = (sender, e) => Ui(Recount);
+            EventHandler<DataEventArgs<IRow>> changed = (sender, e) => Ui(Reload);
             EventHandler<DataEventArgs<IRow>> refreshed = (sender, e) => Ui(() => RefreshRow(e.Data));
             EventHandler<DataEventArgs<IRow>> focused = (sender, e) => Ui(() => FocusRow(e.Data));
             EventHandler<DataEventArgs<int>> columnFocused = (sender, e) => Ui(() => FocusColumn(e.Data));
@@ -163,6 +172,7 @@ namespace Leap.Timesheet.Shell
             grid.EditSelectedCellText += edit;
             grid.NotifyGetSelectedCostRecoveries = SelectedModelRows;
             _rows = () => grid.Rows;
+            _activeRow = () => grid.ActiveRow;
             _setActiveRow = row => grid.ActiveRow = row;
             _setActiveColumn = column => grid.ActiveColumn = column;
             _find = grid.ProcessFind;
@@ -248,14 +258,26 @@ namespace Leap.Timesheet.Shell
                     Columns.Add(gridColumn);
                 }
             });
+            // Clearing the columns dropped the rows and the current cell.
+            Reload();
         }
 
         /// <summary>
-        /// Shows the model's rows again, keeping the cell on the model's active row.
+        /// Shows the model's rows again, keeping the cell on the model's active row; when there is
+        /// none (the rows were loaded anew) or it is gone (deleted), the row under the cell becomes
+        /// active, as a user's move to it would make it.
         /// </summary>
         private void Reload()
         {
             Recount();
+            IRow active = _activeRow();
+            if (active != null && _rows().Contains(active))
+            {
+                if (CurrentCell == null || RowAt(CurrentCell.RowIndex) != active)
+                    FocusRow(active);
+            }
+            else if (CurrentCell != null)
+                _setActiveRow(RowAt(CurrentCell.RowIndex));
             Invalidate();
         }
 
@@ -319,6 +341,10 @@ namespace Leap.Timesheet.Shell
             IRow row = RowAt(CurrentCell.RowIndex);
             if (row != null)
                 _setActiveRow(row);
+            // A cell the user moves to ends the adding of its entry: leaving its Units or Elapsed now stops its timer.
+            var entry = row as TimeEntry;
+            if (entry != null)
+                entry.IsAddingCompleted = true;
             Column column = ColumnAt(CurrentCell.ColumnIndex);
             if (column != null)
                 _setActiveColumn(column);

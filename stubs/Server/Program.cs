@@ -468,8 +468,11 @@ namespace Stubs.Server
             }
             row.Seq = ++_nextSeq;
             row.InvSeq = row.InvSeq == 0 ? row.Seq : row.InvSeq;
+            string history = row.Data == null || table.Uuid == null ? null : (string)row.Data.Element(table.Uuid.Replace("UUID", "RequestHistory"));
             row.Data = new XElement(record);
             Table.Set(row.Data, table.Id, row.Id);
+            if (table.Uuid != null)
+                RecordRequest(row, table.Uuid.Replace("UUID", string.Empty), history);
 
             pair.CodeUnique = row.Id;
             pair.LacSeqNumber = row.Seq;
@@ -477,6 +480,24 @@ namespace Stubs.Server
             pair.InvStatusSeqNumber = row.InvSeq;
             Notify();
             return pair;
+        }
+
+        /// <summary>
+        /// Completes the sender's request on the record as the accounting side does: its request UUID joins the
+        /// record's request history (the RequestItems XML the client reads to recognise its own saves).
+        /// </summary>
+        private static void RecordRequest(Row row, string prefix, string history)
+        {
+            string request = (string)row.Data.Element(prefix + "RequestUUID");
+            XElement items = string.IsNullOrEmpty(history) ? new XElement("RequestItems") : XElement.Parse(history);
+            if (!string.IsNullOrEmpty(request))
+            {
+                items.SetAttributeValue("CurrentRequestId", request);
+                items.Add(new XElement("RequestItem", new XElement("UUID", request), new XElement("Time", DateTime.UtcNow.ToString("o")),
+                    new XElement("Status", "Completed"), new XElement("OrderNumber", items.Elements("RequestItem").Count() + 1), new XElement("AppSource", "Accounting"),
+                    new XElement("TsSequenceNumber", row.Seq), new XElement("LacSequenceNumber", row.Seq)));
+            }
+            row.Data.SetElementValue(prefix + "RequestHistory", items.HasElements ? items.ToString(SaveOptions.DisableFormatting) : string.Empty);
         }
 
         /// <summary>
@@ -519,9 +540,9 @@ namespace Stubs.Server
 
         private static string Pts(string method, XElement call)
         {
-            Authentication auth = XmlHelper.Deserialize<Authentication>(Object(call, "auth").ToString());
             if (method == "TestConnection")
                 return Result(true);
+            Authentication auth = XmlHelper.Deserialize<Authentication>(Object(call, "auth").ToString());
             if (auth.FirmCode != _firmCode)
                 throw new Refused("Firm", "This server does not hold firm " + auth.FirmCode + ".");
             if (method == "GetFirmPortability")

@@ -2,6 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
 using Leap.Timesheet.Common;
@@ -129,6 +131,28 @@ namespace Leap.Timesheet.Tests
             {
                 listener.Stop();
             }
+        }
+
+        [Fact]
+        public void WithTheAccountingServerDownTheClientWorksOnTheOnlineServerAndReturns()
+        {
+            string address = Application.ServerSettings.Address;
+            var probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Application.ServerSettings.Address = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/4DSOAP";
+            probe.Stop();
+            try
+            {
+                ServerSession.WaitFor(() => Application.ServerDetector.ServerStatus == ServerStatus.PTS && Application.LogOnManager.LtsConnectionId > 0, "the move to the online server", 60);
+                TimeEntry entry = SaveNewEntry("Drafted while the accounting server was down", 3);
+                ServerSession.WaitFor(() => entry.ExternalId > 0, "the entry to reach the online server");
+                Assert.Equal(entry.Description, Application.LtsDataProvider.GetTimeEntryByUUID(Application.Authentication, entry.UUIDString).Description);
+            }
+            finally
+            {
+                Application.ServerSettings.Address = address;
+            }
+            ServerSession.WaitFor(() => Application.ServerDetector.ServerStatus == ServerStatus.LAC && Application.LogOnManager.ConnectionId > 0, "the return to the accounting server", 60);
         }
 
         [Fact]
