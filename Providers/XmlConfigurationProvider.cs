@@ -50,20 +50,7 @@ namespace Leap.Timesheet.Providers
 
         public override List<Column> GetColumns(Columns parent)
         {
-            var result = new List<Column>();
-            ColumnSettings settings = Read<ColumnSettings>(ColumnSettingsPath);
-            if (settings != null)
-            {
-                foreach (ColumnSetting setting in settings.Columns)
-                {
-                    Column column = ColumnSource.GetColumn(parent, setting.Key, setting.Width, setting.HighlightWhenEntered);
-                    if (column != null)
-                    {
-                        result.Add(column);
-                    }
-                }
-            }
-            return result;
+            return GetColumns(ColumnSource.GetAllColumns(parent), ColumnSettingsPath);
         }
 
         public override List<Column> GetColumns(List<Column> colList, string path)
