@@ -14,6 +14,7 @@ namespace Leap.Timesheet.Shell
     {
         public static StartupForm StartupWindow { get; private set; }
         public static MainForm MainWindow { get; private set; }
+        private static volatile bool _closing;
 
         [STAThread]
         public static void Main(string[] args)
@@ -33,6 +34,7 @@ namespace Leap.Timesheet.Shell
             AppDomain.CurrentDomain.UnhandledException += (sender, e) => ReportError(e.ExceptionObject as Exception);
 
             App app = App.Instance;
+            app.Closing += (sender, e) => _closing = true;
             var startup = new StartupForm();
             var main = new MainForm(app);
             // Both must be set before Start: its handlers use them without a null check.
@@ -44,8 +46,8 @@ namespace Leap.Timesheet.Shell
             // start until entries are downloaded again.
             app.IsDatabaseReady = true;
             // A request to create a slip, e.g. <Timesheet><PerformAction>...; sent after the first
-            // synchronisation.
-            if (args.Length > 0)
+            // synchronisation. A switch such as /clearsettings is none.
+            if (args.Length > 0 && args[0].TrimStart().StartsWith("<"))
                 app.CreateNewRecordCommand = args[0];
             StartupWindow = startup;
             MainWindow = main;
@@ -82,17 +84,30 @@ namespace Leap.Timesheet.Shell
             System.Windows.Forms.Application.Run(new ApplicationContext());
         }
 
+        /// <summary>
+        /// Logs the exception and shows the error report on the main window's thread, whichever thread
+        /// raised it; once the program is closing, the exception is only logged.
+        /// </summary>
         private static void ReportError(Exception ex)
         {
             LogHelper.LogFatal("Unhandled exception", ex);
-            try
+            if (_closing || (App.Instance.StartUpCompleted && !App.Instance.IsMainFormShown))
+                return;
+            Action report = () =>
             {
-                App.Instance.ErrorProvider.SendErrorReport(ex == null ? "Unknown error" : ex.ToString());
-            }
-            catch (Exception reportFailure)
-            {
-                LogHelper.LogError("Unable to send the error report", reportFailure);
-            }
+                try
+                {
+                    App.Instance.ErrorProvider.SendErrorReport(ex == null ? "Unknown error" : ex.ToString());
+                }
+                catch (Exception reportFailure)
+                {
+                    LogHelper.LogError("Unable to send the error report", reportFailure);
+                }
+            };
+            if (MainWindow != null && MainWindow.InvokeRequired)
+                MainWindow.Invoke(report);
+            else
+                report();
         }
     }
 }

@@ -49,6 +49,9 @@ namespace Leap.Timesheet.Shell
             AllowUserToResizeRows = false;
             RowHeadersWidth = 24;
             EditMode = DataGridViewEditMode.EditOnKeystrokeOrF2;
+            // A binding context of its own from the start: Mono's first edit of a combo cell would make one,
+            // and the rebinding that follows moves the current cell to the first column.
+            BindingContext = new BindingContext();
 
             CellValueNeeded += OnCellValueNeeded;
             CellValuePushed += OnCellValuePushed;
@@ -65,13 +68,9 @@ namespace Leap.Timesheet.Shell
                     CommitEdit(DataGridViewDataErrorContexts.Commit);
             };
             EditingControlShowing += OnEditingControlShowing;
-            CellEndEdit += (sender, e) =>
-            {
-                // Only a text cell's editor has AutoText (not a combo or check box, nor a find cell).
-                if (_autoText.TextComponent != null)
-                    _autoText.ProcessAutoTextLeave();
-                _autoText.TextComponent = null;
-            };
+            // Only a text cell's editor has AutoText (not a combo or check box, nor a find cell); its
+            // expansion on leaving is made as the value is pushed (OnCellValuePushed).
+            CellEndEdit += (sender, e) => _autoText.TextComponent = null;
             CellLeave += (sender, e) =>
             {
                 Column column = ColumnAt(e.ColumnIndex);
@@ -286,7 +285,8 @@ namespace Leap.Timesheet.Shell
             Obey(() =>
             {
                 int count = _rows().Count;
-                if (RowCount != count)
+                // Rows need columns: with none (the columns were cleared) they come back once columns are added.
+                if (RowCount != count && ColumnCount > 0)
                 {
                     if (count == 0)
                         Rows.Clear();
@@ -389,6 +389,11 @@ namespace Leap.Timesheet.Shell
                 PropertyInfo property = Property(row, column);
                 if (property == null || !property.CanWrite)
                     return;
+                if (_autoText.TextComponent != null)
+                {
+                    _autoText.ProcessAutoTextLeave();
+                    e.Value = _autoText.TextComponent.Text;
+                }
                 string text = e.Value == null ? string.Empty : e.Value.ToString().Trim();
                 object value;
                 switch (column.ColumnType)
@@ -402,6 +407,13 @@ namespace Leap.Timesheet.Shell
                     case ColumnType.PaymentColumn:
                         value = PaymentMethod.Parse(text);
                         break;
+                    case ColumnType.PersonalExpenseComboBoxColumn:
+                        // A type the row's task does not support is refused with a warning; the old type stays.
+                        var costRecovery = (CostRecovery)row;
+                        if (!costRecovery.ValidateTaskAndCRTypeRelation(costRecovery.ConvertToExpenseType(text)))
+                            return;
+                        value = text;
+                        break;
                     default:
                         value = Convert(e.Value, text, property.PropertyType, column.Format);
                         break;
@@ -409,8 +421,17 @@ namespace Leap.Timesheet.Shell
                 bool unresolved = text.Length > 0 && (value == Matter.Empty || value == ObjectModel.Task.Empty || value == PaymentMethod.Empty);
                 if (unresolved)
                 {
-                    _setActiveColumn(column);
-                    BeginInvoke((Action)(() => _find(text)));
+                    // By the time the find runs, Enter or Tab has moved the cell: it acts on the row and
+                    // column typed into. Once closing has begun (it clears IsMainFormShown) it does not open.
+                    BeginInvoke((Action)(() =>
+                    {
+                        if (!_app.IsMainFormShown)
+                            return;
+                        _setActiveRow(row);
+                        _setActiveColumn(column);
+                        FocusRow(row);
+                        _find(text);
+                    }));
                     return;
                 }
                 property.SetValue(row, value, null);

@@ -84,9 +84,22 @@ namespace Leap.Timesheet.Tests
             Ui.WaitFor(() => Grid.CurrentCell != null && Grid.CurrentCell.OwningColumn.Name == "MatterNumber", "focus on the first empty column");
             Ui.Type(Grid, entry, "MatterNumber", "2026-0002");
             Assert.Equal("2026-0002", entry.Matter.FileNumber);
-            Ui.Type(Grid, entry, "Description", "Call with the other side");
+            // An AutoText key typed last expands as the cell is left, before the text goes into the row.
+            App.AutoTextCollection.Add(new AutoText("cwos", "with the other side"));
+            Ui.Select(Grid, entry, "Description");
+            Ui.Run(() => { Grid.BeginEdit(true); ((TextBox)Grid.EditingControl).AppendText("Call cwos"); Grid.EndEdit(); });
+            Assert.Equal("Call with the other side", entry.Description);
 
-            IRow other = Ui.Get(() => Grid.ModelRows.First(r => r != entry));
+            // Part of a matter's name goes to the find, which acts on this row though the cell has moved on (Enter).
+            var other = (TimeEntry)Ui.Get(() => Grid.ModelRows.First(r => r != entry));
+            Matter otherMatter = other.Matter;
+            Ui.Select(Grid, entry, "MatterNumber");
+            Ui.Run(() => { Grid.BeginEdit(true); Grid.EditingControl.Text = "Quay"; Grid.CurrentCell = Grid["MatterNumber", Grid.ModelRows.IndexOf(other)]; });
+            Form find = null;
+            Ui.Until(() => (find = Ui.OpenForms().FirstOrDefault(f => f.Text == "Find Matter")) != null, "the find dialog");
+            find.Invoke((Action)(() => { Ui.Find<ListView>(find, "resultList").Items[0].Selected = true; Ui.Find<System.Windows.Forms.Button>(find, "okButton").PerformClick(); }));
+            Ui.WaitFor(() => entry.Matter.FileNumber == "2026-0001" && Ui.ActiveRow(Grid) == entry, "the found matter on the row typed into");
+            Assert.Same(otherMatter, other.Matter);
             Ui.Select(Grid, other, "Description");
 
             Ui.Until(() => BusinessLogic.GetTimeEntry(entry.UUID) != null, "the local save");
@@ -131,7 +144,16 @@ namespace Leap.Timesheet.Tests
                 int count = Ui.Get(() => Ui.Main.CostGrid.RowCount);
                 Ui.Click(Ui.ToolItem("New"));
                 Ui.WaitFor(() => Ui.Main.CostGrid.RowCount == count + 1, "a new cost recovery row");
-                Assert.IsType<CostRecovery>(Ui.ActiveRow(Ui.Main.CostGrid));
+                var costRecovery = Assert.IsType<CostRecovery>(Ui.ActiveRow(Ui.Main.CostGrid));
+
+                // Photocopying supports only Sundry: another type is refused with a warning and the old one stays.
+                RowGrid costGrid = Ui.Main.CostGrid;
+                Ui.Type(costGrid, costRecovery, "TaskCode", "PHOTO");
+                Ui.Select(costGrid, costRecovery, "Reimburse");
+                Ui.Do(() => { costGrid.BeginEdit(true); ((ComboBox)costGrid.EditingControl).SelectedItem = "Reimburse"; costGrid.EndEdit(); });
+                Assert.Equal("The Cost Recovery type of Reimburse is not supported by the selected task.", Ui.Answer("Type selection", "OK"));
+                Ui.WaitFor(() => !costGrid.IsCurrentCellInEditMode, "the edit to end");
+                Assert.Equal(ExpenseType.Sundry, costRecovery.PersonalExpense);
             }
             finally
             {
