@@ -176,7 +176,8 @@ namespace Leap.Timesheet.Providers
         }
 
         /// <summary>
-        /// Copies the file beside itself, the copy named with the date and time.
+        /// Copies the file beside itself, the copy named with the date and time to the millisecond, so that
+        /// the copies taken before patches run in the same second are all kept.
         /// </summary>
         public override void BackupDatabase()
         {
@@ -186,8 +187,8 @@ namespace Leap.Timesheet.Providers
                 return;
             }
             string backup = Path.Combine(Path.GetDirectoryName(path),
-                Path.GetFileNameWithoutExtension(path) + "_" + DateTime.Now.ToString("yyyyMMddHHmmss") + Path.GetExtension(path));
-            File.Copy(path, backup, true);
+                Path.GetFileNameWithoutExtension(path) + "_" + DateTime.Now.ToString("yyyyMMddHHmmssfff") + Path.GetExtension(path));
+            File.Copy(path, backup);
             LogHelper.LogInfo("SqlCeDataProvider.BackupDatabase() - Database copied to " + backup);
         }
 

@@ -782,6 +782,13 @@ namespace Leap.Timesheet.ObjectModel
 		/// </summary>
 		public void Quit()
 		{
+             // Closing aborts the synchroniser threads, so a Quit from another thread (a gate met during
+             // a synchronisation) closes on the main window's thread, as a Quit from the window does.
+             if (MainForm != null && MainForm.InvokeRequired)
+             {
+                MainForm.Invoke((Action)Quit);
+                return;
+             }
              try
              {
                 OnClosing();

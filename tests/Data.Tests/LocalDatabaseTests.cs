@@ -187,7 +187,8 @@ namespace Leap.Timesheet.Tests
             application.Patch.RunPatch();
 
             Assert.Equal(current, Layout());
-            Assert.NotEmpty(Directory.GetFiles(GeneralUtilities.ApplicationDataDirectory, Path.GetFileNameWithoutExtension(DOHelper.DatabasePath) + "_*.sdf"));
+            // Each of the three fixes is preceded by its own copy, none overwriting the one before.
+            Assert.Equal(3, Directory.GetFiles(GeneralUtilities.ApplicationDataDirectory, Path.GetFileNameWithoutExtension(DOHelper.DatabasePath) + "_*.sdf").Length);
             Assert.Equal(System.Windows.Forms.Application.ProductVersion, application.ServerSettings.LastOpenedVersionNumber);
         }
 

@@ -27,8 +27,30 @@ namespace Leap.Timesheet.Tests
         [Fact]
         public void ClosingTheWindowSavesTheEditedEntryAndLogsOff()
         {
-            string config = Path.Combine(_session.Environment.Root, "closing");
-            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Shell.Tests.exe") + "\" bruno bruno-pass \"Closing note\"")
+            Assert.Equal("Closing note", RunProgram("closing", "\"Closing note\""));
+
+            // The licence allows two users at once and the test process holds one seat: a third
+            // user gets in only if the closed program gave its seat back.
+            LaLogOnResponse third = App.Instance.LaDataProvider.LogOn("chen", "chen-pass", Environment.MachineName);
+            Assert.NotNull(third);
+            App.Instance.LaDataProvider.LogOff(3);
+        }
+
+        [Fact]
+        public void AGateMetDuringASynchronisationClosesAndEndsTheProgram()
+        {
+            int port = _session.Environment.StartServer(seed => seed.Element("Firm").SetAttributeValue("MinTimesheetVersion", "11.0.0"));
+            Assert.Equal("Gate note", RunProgram("gate", "\"Gate note\" " + port));
+        }
+
+        /// <summary>
+        /// Runs the Driver program as bruno, waits for it to end by itself with exit code 0 and
+        /// answers the description stored locally for the entry it edited.
+        /// </summary>
+        private string RunProgram(string folder, string arguments)
+        {
+            string config = Path.Combine(_session.Environment.Root, folder);
+            var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Shell.Tests.exe") + "\" bruno bruno-pass " + arguments)
             {
                 UseShellExecute = false, RedirectStandardOutput = true
             };
@@ -38,7 +60,10 @@ namespace Leap.Timesheet.Tests
             using (Process program = Process.Start(start))
             {
                 uuid = program.StandardOutput.ReadLine();
-                Assert.True(program.WaitForExit(90000), "the program ends");
+                bool ended = program.WaitForExit(90000);
+                if (!ended)
+                    program.Kill();
+                Assert.True(ended, "the program ends");
                 Assert.Equal(0, program.ExitCode);
             }
 
@@ -47,21 +72,15 @@ namespace Leap.Timesheet.Tests
                 connection.Open();
                 var command = new SqliteCommand("SELECT Description FROM TimeEntry WHERE lower(Uuid) = lower(@uuid)", connection);
                 command.Parameters.AddWithValue("@uuid", uuid);
-                Assert.Equal("Closing note", command.ExecuteScalar());
+                return (string)command.ExecuteScalar();
             }
-
-            // The licence allows two users at once and the test process holds one seat: a third
-            // user gets in only if the closed program gave its seat back.
-            LaLogOnResponse third = App.Instance.LaDataProvider.LogOn("chen", "chen-pass", Environment.MachineName);
-            Assert.NotNull(third);
-            App.Instance.LaDataProvider.LogOff(3);
         }
     }
 
     /// <summary>
-    /// The closing test's program: starts the client as Program does, logs on through the startup
+    /// The closing tests' program: starts the client as Program does, logs on through the startup
     /// form as the given staff member, edits a new entry without leaving it, prints its id and
-    /// closes the main window.
+    /// closes the main window, or, given a port, synchronises with the accounting server there.
     /// </summary>
     public static class Driver
     {
@@ -75,7 +94,16 @@ namespace Leap.Timesheet.Tests
             Ui.Type(Ui.Main.TimeGrid, entry, "Description", args[2]);
             Console.WriteLine(entry.UUIDString);
             Console.Out.Flush();
-            Ui.Do(() => Ui.Main.Close());
+            if (args.Length > 3)
+            {
+                // The accounting server at this port asks for a newer client: its gate quits from the synchroniser's thread.
+                App.Instance.NewServerSettings.PortNumber = int.Parse(args[3]);
+                App.Instance.ServerSettings.Address = App.Instance.NewServerSettings.Address;
+                Ui.Click(Ui.MenuItem("Tools", "Synchronise"));
+                Ui.Answer("Installation Error", "OK", 60);
+            }
+            else
+                Ui.Do(() => Ui.Main.Close());
             Thread.Sleep(120000);
             return 1;
         }
