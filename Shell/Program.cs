@@ -74,7 +74,9 @@ namespace Leap.Timesheet.Shell
                 }
                 catch (Exception ex)
                 {
+                    // Reported, a failed start ends the program, as the object model's own start-up failures do.
                     ReportError(ex);
+                    app.Quit();
                 }
             });
             starter.IsBackground = true;

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using System.Threading;
 using Leap.Timesheet.ObjectModel;
 using Leap.Timesheet.Shell;
@@ -43,11 +44,36 @@ namespace Leap.Timesheet.Tests
             Assert.Equal("Gate note", RunProgram("gate", "\"Gate note\" " + port));
         }
 
+        [Fact]
+        public void AFailedStartIsReportedAndEndsTheProgram()
+        {
+            string local = Path.Combine(_session.Environment.Root, "broken", "Timesheet");
+            Directory.CreateDirectory(local);
+            File.WriteAllText(Path.Combine(local, Path.GetFileName(Client.Data.DOHelper.DatabasePath)), "not a database\n");
+            EndsByItself("broken", "/broken");
+        }
+
         /// <summary>
         /// Runs the Driver program as bruno, waits for it to end by itself with exit code 0 and
         /// answers the description stored locally for the entry it edited.
         /// </summary>
         private string RunProgram(string folder, string arguments)
+        {
+            string uuid = EndsByItself(folder, arguments);
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(_session.Environment.Root, folder, "Timesheet", Path.GetFileName(Client.Data.DOHelper.DatabasePath)) + ";Version=3"))
+            {
+                connection.Open();
+                var command = new SqliteCommand("SELECT Description FROM TimeEntry WHERE lower(Uuid) = lower(@uuid)", connection);
+                command.Parameters.AddWithValue("@uuid", uuid);
+                return (string)command.ExecuteScalar();
+            }
+        }
+
+        /// <summary>
+        /// Runs the Driver program, waits for it to end by itself with exit code 0 and answers the
+        /// first line it printed.
+        /// </summary>
+        private string EndsByItself(string folder, string arguments)
         {
             string config = Path.Combine(_session.Environment.Root, folder);
             var start = new ProcessStartInfo("mono", "\"" + Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Shell.Tests.exe") + "\" bruno bruno-pass " + arguments)
@@ -56,23 +82,14 @@ namespace Leap.Timesheet.Tests
             };
             start.EnvironmentVariables["XDG_CONFIG_HOME"] = config;
             start.EnvironmentVariables["TMPDIR"] = _session.Environment.TempDir;
-            string uuid;
             using (Process program = Process.Start(start))
             {
-                uuid = program.StandardOutput.ReadLine();
                 bool ended = program.WaitForExit(90000);
                 if (!ended)
                     program.Kill();
                 Assert.True(ended, "the program ends");
                 Assert.Equal(0, program.ExitCode);
-            }
-
-            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(config, "Timesheet", Path.GetFileName(Client.Data.DOHelper.DatabasePath)) + ";Version=3"))
-            {
-                connection.Open();
-                var command = new SqliteCommand("SELECT Description FROM TimeEntry WHERE lower(Uuid) = lower(@uuid)", connection);
-                command.Parameters.AddWithValue("@uuid", uuid);
-                return (string)command.ExecuteScalar();
+                return program.StandardOutput.ReadLine();
             }
         }
     }
@@ -81,6 +98,7 @@ namespace Leap.Timesheet.Tests
     /// The closing tests' program: starts the client as Program does, logs on through the startup
     /// form as the given staff member, edits a new entry without leaving it, prints its id and
     /// closes the main window, or, given a port, synchronises with the accounting server there.
+    /// Given /broken, it answers the start-up's failure over a local database that is none.
     /// </summary>
     public static class Driver
     {
@@ -89,6 +107,17 @@ namespace Leap.Timesheet.Tests
             var ui = new Thread(() => Program.Run(new string[0])) { IsBackground = true };
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
+            if (args[2] == "/broken")
+            {
+                StartupForm startup = null;
+                Ui.Until(() => (startup = Program.StartupWindow) != null && startup.IsHandleCreated && (string)startup.Invoke((Func<string>)(() => startup.PanelName)) == "message", "the message panel", 60);
+                startup.Invoke((Action)(() => Ui.Find<System.Windows.Forms.Button>(startup, "okButton").PerformClick()));
+                System.Windows.Forms.Form report = null;
+                Ui.Until(() => (report = Ui.OpenForms().FirstOrDefault(f => f.Text == "Error Report")) != null, "the error report");
+                report.Invoke((Action)(() => Ui.Find<System.Windows.Forms.Button>(report, "cancelButton").PerformClick()));
+                Thread.Sleep(120000);
+                return 1;
+            }
             ShellSession.LogOn(args[0], args[1]);
             TimeEntry entry = ShellTests.NewEntry();
             Ui.Type(Ui.Main.TimeGrid, entry, "Description", args[2]);
