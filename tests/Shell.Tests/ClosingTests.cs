@@ -110,7 +110,7 @@ namespace Leap.Timesheet.Tests
             if (args[2] == "/broken")
             {
                 StartupForm startup = null;
-                Ui.Until(() => (startup = Program.StartupWindow) != null && startup.IsHandleCreated && (string)startup.Invoke((Func<string>)(() => startup.PanelName)) == "message", "the message panel", 60);
+                Ui.Until(() => (startup = Program.StartupWindow) != null && startup.IsHandleCreated && ShellSession.On(startup, () => startup.PanelName) == "message", "the message panel", 60);
                 startup.Invoke((Action)(() => Ui.Find<System.Windows.Forms.Button>(startup, "okButton").PerformClick()));
                 System.Windows.Forms.Form report = null;
                 Ui.Until(() => (report = Ui.OpenForms().FirstOrDefault(f => f.Text == "Error Report")) != null, "the error report");

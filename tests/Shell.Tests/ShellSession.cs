@@ -71,7 +71,7 @@ namespace Leap.Timesheet.Tests
             }
         }
 
-        private static T On<T>(System.Windows.Forms.Control control, Func<T> read)
+        internal static T On<T>(System.Windows.Forms.Control control, Func<T> read)
         {
             return (T)control.Invoke(read);
         }
