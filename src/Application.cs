@@ -1117,7 +1117,7 @@ namespace Leap.Timesheet.ObjectModel
 					for (int i = 0; i < timeEntries.Count; i++)
 					{
                         TimeEntry te = timeEntries[i] as TimeEntry;
-						te.Delete();						
+						if (te != null) te.Delete();
 					}					
 				}				
 			}
@@ -1129,7 +1129,7 @@ namespace Leap.Timesheet.ObjectModel
 					for (int i = 0; i < timeEntries.Count; i++)
 					{
                         TimeEntry te = timeEntries[i] as TimeEntry;
-						te.Delete();						
+						if (te != null) te.Delete();
 					}					
 				}
 			}
@@ -1297,7 +1297,7 @@ namespace Leap.Timesheet.ObjectModel
 					for (int i = 0; i < lstSelectedRows.Count; i++)
 					{
 						CostRecovery te = (lstSelectedRows[i] as CostRecovery);
-						te.Delete();						
+						if (te != null) te.Delete();
 					}					
 				}				
 			}
