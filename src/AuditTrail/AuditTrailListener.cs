@@ -186,13 +186,17 @@ namespace Leap.Timesheet.ObjectModel.AuditTrail
         }
 
         /// <summary>
-        /// Reads the new value by reflection using the event's property name. GetProperty returns
-        /// null for an empty or unknown name, and then GetValue throws.
+        /// Reads the new value by reflection using the event's property name. Empty or unknown
+        /// names are skipped.
         /// </summary>
         private void PropertyChanged(object sender, PropertyChangedEventArgs e)
         {
             var propertyName = e.PropertyName;
+            if (string.IsNullOrEmpty(propertyName))
+                return;
             var property = sender.GetType().GetProperty(propertyName);
+            if (property == null)
+                return;
             var value = property.GetValue(sender, null);
 
             Logger.WriteLine("{0} changed to '{1}'", propertyName, value);
