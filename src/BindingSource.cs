@@ -34,7 +34,7 @@ namespace Leap.Timesheet.ObjectModel
             {
                 // Item edits go only to ItemChanged and never to the base class, so the grid is
                 // not re-bound for a single cell change.
-                OnItemChanged(new ItemChangedArgs(e.NewIndex, e.PropertyDescriptor.Name));
+                OnItemChanged(new ItemChangedArgs(e.NewIndex, e.PropertyDescriptor != null ? e.PropertyDescriptor.Name : null));
             }
             else
             {
