@@ -201,6 +201,8 @@ namespace Leap.Timesheet.ObjectModel.DataObjects.Server
                         f.LacMacAddress = ef.LacMacAddress;
                         f.LastResyncDate = ef.ResynchDate;
                         f.IsResynch = ef.IsResynch;
+                        f.UserName = ef.UserName;
+                        f.Password = ef.Password;
                     }
                 }
             }
