@@ -1001,12 +1001,12 @@ namespace Leap.Timesheet.ObjectModel
             // Time stored in DateStart must be in local time
             DateTime dtResult;
             dtResult = new DateTime();
-            // An unparsable date stores DateTime.MinValue, which is earlier than
-            // SqlDateTime.MinValue. The time entry overload instead guards against this by storing
-            // null.
-            DateTime.TryParse(entry.DateStart, out dtResult);
-            
-            item.DateStart = dtResult;
+            // An unparsable date, or one earlier than SqlDateTime.MinValue, is stored as null, as
+            // in the time entry overload.
+            if (DateTime.TryParse(entry.DateStart, out dtResult) && dtResult >= SqlDateTime.MinValue.Value)
+                item.DateStart = dtResult;
+            else
+                item.DateStart = null;
 
             item.TimeStart                  = entry.TimeStart;
             item.Each                       = entry.Each;
@@ -1102,8 +1102,10 @@ namespace Leap.Timesheet.ObjectModel
 
             DateTime dtResult;
             dtResult = new DateTime();
-            DateTime.TryParse(laTimeEntry.DateStart, out dtResult);
-            item.DateStart = dtResult;
+            if (DateTime.TryParse(laTimeEntry.DateStart, out dtResult) && dtResult >= SqlDateTime.MinValue.Value)
+                item.DateStart = dtResult;
+            else
+                item.DateStart = null;
 
             item.TimeStart                  = laTimeEntry.TimeStart;
             item.UnitLength                 = laTimeEntry.UnitLength;
