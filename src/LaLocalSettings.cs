@@ -61,7 +61,7 @@ namespace Leap.Timesheet.ObjectModel {
 		public string WebserviceAddress {
 			get {
 				if ( !this.IsValid ) { return string.Empty; }
-				else if( this.IsServerConnection ) {
+				else if( this.IsServerConnection && ( string.IsNullOrEmpty(this.IPAddress) || this.IsServerConnectionValid ) ) {
 					if( string.IsNullOrEmpty(this.IPAddress) ) {
 						return GeneralUtilities.Get4DAddress(Application.LocalHostAlias, this.PortNumberClient.ToString());
 					}
