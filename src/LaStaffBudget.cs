@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
 
 namespace Leap.Timesheet.ObjectModel
@@ -42,8 +43,8 @@ namespace Leap.Timesheet.ObjectModel
 		}
 
 		/// <summary>
-		/// Convert.ToDecimal uses the current culture, so "1.5" may fail on a comma-decimal system
-		/// and give 0; a null string gives 0 without an exception.
+		/// The value is parsed with the invariant culture, so "1.5" reads the same on every system;
+		/// a null string gives 0 without an exception.
 		/// </summary>
 		[XmlIgnore]
 		public decimal FeesBilledAveragePerDay
@@ -52,7 +53,7 @@ namespace Leap.Timesheet.ObjectModel
 			{
 				try
 				{
-					return Convert.ToDecimal(FeesBilledAveragePerDayString);
+					return Convert.ToDecimal(FeesBilledAveragePerDayString, CultureInfo.InvariantCulture);
 				}
 				catch
 				{
@@ -84,7 +85,7 @@ namespace Leap.Timesheet.ObjectModel
 			{
 				try
 				{
-					return Convert.ToDecimal(FeesBilledAveragePerDayExTaxString);
+					return Convert.ToDecimal(FeesBilledAveragePerDayExTaxString, CultureInfo.InvariantCulture);
 				}
 				catch
 				{
@@ -103,7 +104,7 @@ namespace Leap.Timesheet.ObjectModel
 			{
 				try
 				{
-					return Convert.ToDouble(TimeChargedAveragePerDayString);
+					return Convert.ToDouble(TimeChargedAveragePerDayString, CultureInfo.InvariantCulture);
 				}
 				catch
 				{
@@ -126,7 +127,7 @@ namespace Leap.Timesheet.ObjectModel
 			{
 				try
 				{
-					return Convert.ToDouble(TimeNotChargedAveragePerDayString);
+					return Convert.ToDouble(TimeNotChargedAveragePerDayString, CultureInfo.InvariantCulture);
 				}
 				catch
 				{
