@@ -362,10 +362,10 @@ namespace Leap.Timesheet.ObjectModel
                         return;
                     }
 
-                    _isSynchronising = true;
                     Console.WriteLine("Synchronising with LTS...");
                     if (Owner != null && Owner.WorkSheetData != null)
                     {
+                        _isSynchronising = true;
                         try
                         {
                             // Set before the network calls, so a failed sync still waits a full
@@ -507,8 +507,8 @@ namespace Leap.Timesheet.ObjectModel
 
         /// <summary>
         /// Fetches the ids changed since clientSyncNumb, then fetches the records in pages. If a
-        /// page comes back null the loop stops, but the sync number below still advances, so the
-        /// missed records are not asked for again.
+        /// page comes back null the method returns without advancing the sync number, so the
+        /// missed records are asked for again on the next sync.
         /// </summary>
         public void SynchroniseClients(int clientSyncNumb)
         {
@@ -525,7 +525,7 @@ namespace Leap.Timesheet.ObjectModel
 
                 LaClientMultiple clients = _application.LtsDataProvider.GetClients(_application.Authentication, oLaGenericList);
                 if (clients.Clients == null)
-                    break;
+                    return;
 
                 int i = 0;
                 foreach (LaClient client in clients.Clients)
@@ -561,7 +561,7 @@ namespace Leap.Timesheet.ObjectModel
 
                 LaClientSpecialFeeMultiple speFee = _application.LtsDataProvider.GetClientSpecialFees(_application.Authentication, oLaGenericList);
                 if (speFee.ClientSpecialFees == null)
-                    break;
+                    return;
 
                 int i = 0;
                 foreach (LaClientSpecialFee speFeeItem in speFee.ClientSpecialFees)
@@ -651,7 +651,7 @@ namespace Leap.Timesheet.ObjectModel
 
                 LaMatterCategoryMultiple cat = _application.LtsDataProvider.GetMatterCategories(_application.Authentication, oLaGenericList);
                 if (cat.Categories == null)
-                    break;
+                    return;
 
                 int i = 0;
                 foreach (LaMatterCategory catItem in cat.Categories)
@@ -689,7 +689,7 @@ namespace Leap.Timesheet.ObjectModel
                 LaMatterMultiple matters = _application.LtsDataProvider.GetMatters(_application.Authentication, oSubList);
                 if (matters.Matters == null)
                 {
-                    break;
+                    return;
                 }
 
                 int i = 0;
@@ -739,7 +739,7 @@ namespace Leap.Timesheet.ObjectModel
 
                 LaMatterTypeMultiple types = _application.LtsDataProvider.GetMatterTypes(_application.Authentication, oLaGenericList);
                 if (types.Types == null)
-                    break;
+                    return;
 
                 int i = 0;
                 foreach (LaMatterType type in types.Types)
@@ -773,7 +773,7 @@ namespace Leap.Timesheet.ObjectModel
 
                 LaPaymentMethodMultiple payMethod = _application.LtsDataProvider.GetPaymentMethods(_application.Authentication, oLaGenericList);
                 if (payMethod.LayPaymentMethods == null)
-                    break;
+                    return;
 
                 int i = 0;
                 foreach (LaPaymentMethod payMethodItem in payMethod.LayPaymentMethods)
@@ -808,7 +808,7 @@ namespace Leap.Timesheet.ObjectModel
 
                 LaSpecialFeeScheduleMultiple spePayment = _application.LtsDataProvider.GetSpecialFeeSchedules(_application.Authentication, oLaGenericList);
                 if (spePayment.SpecialFees == null)
-                    break;
+                    return;
 
                 int i = 0;
                 foreach (LaSpecialFeeSchedule speFee in spePayment.SpecialFees)
@@ -843,7 +843,7 @@ namespace Leap.Timesheet.ObjectModel
 
                 LaStaffMultiple staffs = _application.LtsDataProvider.GetStaffs(_application.Authentication, oLaGenericList);
                 if (staffs.StaffMembers == null)
-                    break;
+                    return;
 
                 int i = 0;
                 foreach (LaStaff staff in staffs.StaffMembers)
@@ -877,7 +877,7 @@ namespace Leap.Timesheet.ObjectModel
 
                 LaTaskList tasks = _application.LtsDataProvider.GetTasks(_application.Authentication, oLaGenericList);
                 if (tasks.Tasks == null)
-                    break;
+                    return;
 
                 int i = 0;
                 foreach (LaTask task in tasks.Tasks)
