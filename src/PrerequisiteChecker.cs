@@ -218,6 +218,7 @@ namespace Leap.Timesheet.ObjectModel
                             String.Format("Different Firm Code Detected. Please change back to datafile for firm:{0}", _application.ServerSettings.FirmCode);
                         _application.GiveWarning(msgintToLog, "Leap Accounting Settings");
                         _application.Quit();
+                        return;
                     }
                     // The firm code is assigned before the compatibility check, and CurrentVersion
                     // is set so IsCompatible can compare it against the required date.
