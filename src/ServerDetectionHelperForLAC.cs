@@ -32,7 +32,7 @@ namespace Leap.Timesheet.ObjectModel
 
         public override void DetectServer()
         {
-            // On a general error _hasDetected keeps its previous value; only an abort resets it to
+            // Any failure, whether a general error or an abort, resets _hasDetected to
             // false.
             try
             {
@@ -45,6 +45,7 @@ namespace Leap.Timesheet.ObjectModel
             }
             catch (Exception e)
             {
+                _hasDetected = false;
                 LogHelper.LogError("Error occurs in detecting LAC server.", e);
             }
         }
