@@ -211,10 +211,9 @@ namespace Leap.Timesheet.ObjectModel
 
             if (_detectionThread != null)
             {
-                // Only a Running thread is aborted. A thread that is sleeping in the poll wait is
-                // in WaitSleepJoin, so it is not aborted. Its reference is still dropped, and it
-                // keeps looping.
-                if (_detectionThread.ThreadState == System.Threading.ThreadState.Running)
+                // Any live thread is aborted, including one that is sleeping in the poll wait.
+                // Its reference is then dropped.
+                if (_detectionThread.IsAlive)
                 {
                     try
                     {
@@ -446,7 +445,7 @@ namespace Leap.Timesheet.ObjectModel
 
         /// <summary>
         /// Drops both connection ids and marks the client offline, then forces a new detection. It
-        /// sets the field directly, so ServerDetected is not updated here.
+        /// sets the fields directly, and clears ServerDetected here as well.
         /// </summary>
         public void ResetConnection()
         {
@@ -456,6 +455,7 @@ namespace Leap.Timesheet.ObjectModel
                 this.ResetId();
                 this.ResetLtsId();
                 _serverStatus = ServerStatus.OFFLINE;
+                _serverDetected = false;
                 this.OnServerDetectedChanged();
                 this.DetectServer();
             }
