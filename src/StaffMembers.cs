@@ -72,7 +72,7 @@ namespace Leap.Timesheet.ObjectModel
 			{
 				foreach (var item in this)
 				{
-					if(item.MachineName.ToUpper() == Environment.MachineName.ToUpper())
+					if(item.MachineName != null && item.MachineName.ToUpper() == Environment.MachineName.ToUpper())
 						return item;
 				}
 				return null;
