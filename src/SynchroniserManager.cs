@@ -98,9 +98,9 @@ namespace Leap.Timesheet.ObjectModel
                     if (!_started)
                         return;
 
-                    // If the thread is sleeping or waiting it is not Running, so Stop returns
-                    // without aborting it, but finally still resets the state.
-                    if (_synchronisationThread == null || _synchronisationThread.ThreadState != ThreadState.Running)
+                    // If the thread has already ended there is nothing to abort, but finally still
+                    // resets the state.
+                    if (_synchronisationThread == null || !_synchronisationThread.IsAlive)
                         return;
 
                     try
