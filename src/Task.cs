@@ -433,8 +433,8 @@ namespace Leap.Timesheet.ObjectModel
 
             foreach ( Task task in tList )
             {
-                // Matches the Type field exactly against the enum value.
-                if ( task.Type == ( int ) type )
+                // Cost recovery matches any positive Type; other kinds match the Type field exactly against the enum value.
+                if ( type == Types.CostRecovery ? task.IsCostRecoveryTask : task.Type == ( int ) type )
                 {
                     result.Add( task );
                 }
