@@ -6,8 +6,9 @@ using System.Windows.Forms;
 namespace Leap.Timesheet.ObjectModel
 {
     /// <summary>
-    /// The private constructor holds the Loaded subscription, but nothing here creates an instance.
-    /// The static caches are filled only by the field initialisers and by explicit Refresh calls.
+    /// The private constructor holds the Loaded subscription, and one instance is created by the
+    /// static initialisers. The static caches are filled by the field initialisers, the Loaded
+    /// handler and explicit Refresh calls.
     /// </summary>
     public sealed class PaymentMethodAutoSuggestService
     {
@@ -124,6 +125,7 @@ namespace Leap.Timesheet.ObjectModel
         private static Dictionary<string, List<PaymentMethod>> _paymentMethodDictionary = GetPaymentMethodDictionary();
 
         private static AutoCompleteStringCollection _paymentMethodStringCollection = GetPaymentMethodsStringCollection();
+        private static readonly PaymentMethodAutoSuggestService _instance = new PaymentMethodAutoSuggestService();
 
         #endregion // private variables
     }

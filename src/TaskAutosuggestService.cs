@@ -6,8 +6,8 @@ using System.Windows.Forms;
 namespace Leap.Timesheet.ObjectModel
 {
     /// <summary>
-    /// The private constructor subscribes to Tasks.Loaded, but no instance is created here. Fresh
-    /// data depends on the static initialisers and explicit Refresh calls.
+    /// The private constructor subscribes to Tasks.Loaded, and one instance is created by the static
+    /// initialisers. Fresh data depends on the static initialisers, the Loaded handler and explicit Refresh calls.
     /// </summary>
     public sealed class TaskAutosuggestService
     {
@@ -156,6 +156,7 @@ namespace Leap.Timesheet.ObjectModel
         private static Dictionary<string, List<Task>> _taskDictionary = GetTaskDictionary();
         private static AutoCompleteStringCollection _timeEntryTaskStringCollection = GetTimeEntryTaskStringCollection();
         private static AutoCompleteStringCollection _costRecoveryTaskStringCollection = GetCostRecoveryTaskStringCollection();
+        private static readonly TaskAutosuggestService _instance = new TaskAutosuggestService();
 
         #endregion // private var
     }
