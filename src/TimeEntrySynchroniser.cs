@@ -203,15 +203,15 @@ namespace Leap.Timesheet.ObjectModel
                         {
                             TimeEntry Source1 = _linkedTimeEntries[uuid].Key; //Incomplete
                             TimeEntry Source2 = _linkedTimeEntries[uuid].Value; //Staff
-                            // When the first-linked side is removed, its counterpart is taken out
-                            // of the incomplete worksheet's list; removing the other side only
-                            // drops the link.
-                            if (Source == Source1)
+                            // When the first-linked side or a staff entry is removed, its
+                            // counterpart is taken out of the incomplete worksheet's list;
+                            // removing an incomplete entry linked second only drops the link.
+                            if (Source == Source1 || (Source == Source2 && Source.Owner is WorksheetStaff))
                             {
                                 WorksheetIncomplete wi = Application.Instance.Worksheets.FindIncompleteWorksheet();
                                 if (wi != null)
                                 {
-                                    wi.WorkSheetData.TimeEntries.Remove(Source2);
+                                    wi.WorkSheetData.TimeEntries.Remove(Source == Source1 ? Source2 : Source1);
                                 }
                             }
                             // The link is dropped in every case, so a later Update on either side
@@ -372,12 +372,12 @@ namespace Leap.Timesheet.ObjectModel
                         {
                             CostRecovery Source1 = _linkedCostRecoveries[uuid].Key; //Incomplete
                             CostRecovery Source2 = _linkedCostRecoveries[uuid].Value; //Staff
-                            if (Source == Source1)
+                            if (Source == Source1 || (Source == Source2 && Source.Owner is WorksheetStaff))
                             {
                                 WorksheetIncomplete wi = Application.Instance.Worksheets.FindIncompleteWorksheet();
                                 if (wi != null)
                                 {
-                                    wi.WorkSheetData.CostRecoveries.Remove(Source2);
+                                    wi.WorkSheetData.CostRecoveries.Remove(Source == Source1 ? Source2 : Source1);
                                 }
                             }
                             _linkedCostRecoveries.Remove(uuid);
