@@ -112,7 +112,11 @@ namespace Leap.Timesheet.ObjectModel
             // builds a fresh one.
             if (_serviceHost == null) return;
 
-            if (_serviceHost.State != CommunicationState.Closed)
+            if (_serviceHost.State == CommunicationState.Faulted)
+            {
+                _serviceHost.Abort();
+            }
+            else if (_serviceHost.State != CommunicationState.Closed)
             {
                 _serviceHost.Close();
             }
