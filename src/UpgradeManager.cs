@@ -197,10 +197,6 @@ namespace Leap.Timesheet.ObjectModel
                 List<LaTimeEntry> undatedTimeEntries = SynchroniseTimeEntries(sTemp);
                 List<LaCostRecovery> undatedCostRecoveries = SynchroniseCostRecoveries(sTemp);
 
-                // The clear runs even when some entries failed to reach the server. The failed
-                // entries are only reported to the user and logged, not restored.
-                _application.DataProvider.ClearDatabase();
-
                 if (undatedTimeEntries.Count > 0 || undatedCostRecoveries.Count > 0)
                 {
                     _application.GiveWarning("Timesheet detects errors when attempting to upgrade the database. Please contact LEAP Help Desk.", "Error in data file upgrade");
@@ -225,6 +221,15 @@ namespace Leap.Timesheet.ObjectModel
                 {
                     LogHelper.LogError("Unable to delete the temp copy of legacy datafile: " + sTemp, ex);
                 }
+
+                // The clear only runs when every entry reached the server. Otherwise the legacy
+                // file is kept so that no unsent entry is lost.
+                if (undatedTimeEntries.Count > 0 || undatedCostRecoveries.Count > 0)
+                {
+                    return;
+                }
+
+                _application.DataProvider.ClearDatabase();
 
                 // The sync counters are reset so that the next synchronisation starts from scratch
                 // against the emptied database.

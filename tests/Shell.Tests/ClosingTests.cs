@@ -53,13 +53,40 @@ namespace Leap.Timesheet.Tests
             EndsByItself("broken", "/broken");
         }
 
+        [Fact]
+        public void ALegacyEntryTheServerRefusesStaysInTheLocalDatabase()
+        {
+            const string uuid = "7e57a1e0-0019-4000-8000-000000000019";
+            string local = Path.Combine(_session.Environment.Root, "legacy", "Timesheet");
+            Directory.CreateDirectory(local);
+            File.WriteAllText(Path.Combine(local, Path.GetFileName(App.Instance.ServerSettingsPath)), "<ServerSettings><LastTuneUpVersion>2.0.50</LastTuneUpVersion></ServerSettings>");
+            using (var connection = new SqliteConnection("Data Source=" + Path.Combine(local, Path.GetFileName(Client.Data.DOHelper.DatabasePath)) + ";Version=3"))
+            {
+                connection.Open();
+                // An older client's settings and 26-column time entry table, holding an entry that never reached the
+                // server; the upgrade's logon by computer user and no password is refused, so the entry is not accepted.
+                new SqliteCommand("CREATE TABLE TimeEntry (Id INTEGER PRIMARY KEY, ExternalId INT, StaffId INT, StaffEnteredById INT, MatterId INT, TaskId INT, " +
+                    "InvoiceId INT, Description NVARCHAR(4000), Comments NVARCHAR(4000), DateStart DATETIME, TimeStart NVARCHAR(20), Elapsed INT, " +
+                    "UnitLength INT, Rate NUMERIC, Total NUMERIC, IncludesTax BIT, IsBillable BIT, IsFirmTime BIT, IsDeleted BIT, IsHeld BIT, " +
+                    "Version INT, VersionOnServer INT, Uuid UNIQUEIDENTIFIER, TsSeqNumber BIGINT, LacSeqNumber INT, InvoiceStatusSeqNumber INT)", connection).ExecuteNonQuery();
+                new SqliteCommand("INSERT INTO TimeEntry VALUES (1, 0, 2, 2, 1, 1, 0, 'Unsent legacy note', '', '" + DateTime.Today.ToString("yyyy-MM-dd") +
+                    " 00:00:00', '09:00:00', 1800, 6, 250, 125, 0, 1, 0, 0, 0, 2, 1, '" + uuid + "', 0, 0, 0)", connection).ExecuteNonQuery();
+            }
+            EndsByItself("legacy", "/legacy");
+            Assert.Equal("Unsent legacy note", Description("legacy", uuid));
+        }
+
         /// <summary>
         /// Runs the Driver program as bruno, waits for it to end by itself with exit code 0 and
         /// answers the description stored locally for the entry it edited.
         /// </summary>
         private string RunProgram(string folder, string arguments)
         {
-            string uuid = EndsByItself(folder, arguments);
+            return Description(folder, EndsByItself(folder, arguments));
+        }
+
+        private string Description(string folder, string uuid)
+        {
             using (var connection = new SqliteConnection("Data Source=" + Path.Combine(_session.Environment.Root, folder, "Timesheet", Path.GetFileName(Client.Data.DOHelper.DatabasePath)) + ";Version=3"))
             {
                 connection.Open();
@@ -98,7 +125,8 @@ namespace Leap.Timesheet.Tests
     /// The closing tests' program: starts the client as Program does, logs on through the startup
     /// form as the given staff member, edits a new entry without leaving it, prints its id and
     /// closes the main window, or, given a port, synchronises with the accounting server there.
-    /// Given /broken, it answers the start-up's failure over a local database that is none.
+    /// Given /broken, it answers the start-up's failure over a local database that is none; given
+    /// /legacy, it ends once the start-up has warned of an upgrade that could not send every entry.
     /// </summary>
     public static class Driver
     {
@@ -107,11 +135,13 @@ namespace Leap.Timesheet.Tests
             var ui = new Thread(() => Program.Run(new string[0])) { IsBackground = true };
             ui.SetApartmentState(ApartmentState.STA);
             ui.Start();
-            if (args[2] == "/broken")
+            if (args[2] == "/broken" || args[2] == "/legacy")
             {
                 StartupForm startup = null;
                 Ui.Until(() => (startup = Program.StartupWindow) != null && startup.IsHandleCreated && ShellSession.On(startup, () => startup.PanelName) == "message", "the message panel", 60);
                 startup.Invoke((Action)(() => Ui.Find<System.Windows.Forms.Button>(startup, "okButton").PerformClick()));
+                if (args[2] == "/legacy")
+                    Environment.Exit(0);
                 System.Windows.Forms.Form report = null;
                 Ui.Until(() => (report = Ui.OpenForms().FirstOrDefault(f => f.Text == "Error Report")) != null, "the error report");
                 report.Invoke((Action)(() => Ui.Find<System.Windows.Forms.Button>(report, "cancelButton").PerformClick()));
