@@ -305,7 +305,7 @@ namespace Leap.Timesheet.ObjectModel
             var costRec = _application.CostRecoveryActiveRow as CostRecovery;
             if (costRec != null) task = costRec.Task;
             // A direct cast: the active row must implement IMatter here.
-            var matchedTask = _application.FindProvider.FindTask(((IMatter)_application.CostRecoveryActiveRow).Matter, task, text);
+            var matchedTask = _application.CostRecoveryActiveRow != null ? _application.FindProvider.FindTask(((IMatter)_application.CostRecoveryActiveRow).Matter, task, text) : null;
 
             // This checks ActiveRow but casts CostRecoveryActiveRow. The task is reassigned only
             // when the Id differs, so a matching find does not trigger a change.

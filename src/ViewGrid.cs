@@ -178,7 +178,7 @@ namespace Leap.Timesheet.ObjectModel
 
             // The lookup uses the matter of the active row and its current task as context, along
             // with the typed text.
-            Task taskFound = _application.FindProvider.FindTask(((IMatter)_application.ActiveRow).Matter, timeEntryTask, text);
+            Task taskFound = _application.ActiveRow != null ? _application.FindProvider.FindTask(((IMatter)_application.ActiveRow).Matter, timeEntryTask, text) : null;
 
             if (taskFound != null)
             {
