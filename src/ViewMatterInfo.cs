@@ -465,11 +465,13 @@ namespace Leap.Timesheet.ObjectModel
       }
 
       /// <summary>
-      /// Same steps as the base refresh, without its try/catch, so exceptions from the synchroniser
-      /// propagate to the caller.
+      /// Same steps as the base refresh, and like it, exceptions from the synchroniser are logged
+      /// rather than propagated.
       /// </summary>
       protected override void RefreshMostRecent()
       {
+         try
+         {
          if (Matter.IsNullOrEmpty( ActiveMatter ))
             return;
 
@@ -480,6 +482,11 @@ namespace Leap.Timesheet.ObjectModel
 
          RecentActivities = synchroniser.FetchRecentCostRecoveries( ActiveMatter.ExternalId );
          OnRecentActivitiesChanged();
+         }
+         catch (Exception ex)
+         {
+            LogHelper.LogError( "CostRecoveryViewMatterInfo:RefreshMostRecent() - Unable to refresh most recent activities.", ex );
+         }
       }
    }
 }
