@@ -251,7 +251,7 @@ namespace Leap.Timesheet.ObjectModel
             try 
             {
               // Abort is requested only while the thread is Running; a thread that is waiting or
-              // sleeping keeps going and may still write the totals alongside the new one.
+              // sleeping keeps going and stores its own totals when it finishes.
               _updateThread.Abort();
             }
             catch (ThreadAbortException) { }
@@ -332,11 +332,11 @@ namespace Leap.Timesheet.ObjectModel
         DateTime startCurrentMonth = DateUtilities.GetMonthStart(DateTime.Now);
 
         // initialise the data
-        _dayHours = 0;
-        // Totals are reset on the worker thread and built up in place, so a reader can see partial
-        // sums before Refreshed fires.
-        _weekHours = 0;
-        _monthHours = 0;
+        double dayHours = 0;
+        // Totals are built up in locals and stored together before Refreshed fires, so two
+        // overlapping calculations do not add into the same fields.
+        double weekHours = 0;
+        double monthHours = 0;
 
         // build the chart based on the selected date filter      
         List<TimeEntry> employeeTimesheets;
@@ -376,14 +376,17 @@ namespace Leap.Timesheet.ObjectModel
         foreach (TimeEntry te in employeeTimesheets)
         {
           // is is for today
-          if ((te.DateStartDateTime >= start && te.DateStartDateTime <= endOfToday)) _dayHours += te.Hours;
+          if ((te.DateStartDateTime >= start && te.DateStartDateTime <= endOfToday)) dayHours += te.Hours;
 
           // is is for this week
-          if ((te.DateStartDateTime >= startWeek && te.DateStartDateTime <= endWeek)) _weekHours += te.Hours;
+          if ((te.DateStartDateTime >= startWeek && te.DateStartDateTime <= endWeek)) weekHours += te.Hours;
 
           // is is for this month
-          if ((te.DateStartDateTime >= startCurrentMonth && te.DateStartDateTime <= endCurrentMonth)) _monthHours += te.Hours;
+          if ((te.DateStartDateTime >= startCurrentMonth && te.DateStartDateTime <= endCurrentMonth)) monthHours += te.Hours;
         }
+        _dayHours = dayHours;
+        _weekHours = weekHours;
+        _monthHours = monthHours;
 
         // Refreshed is raised on the worker thread; handlers that touch controls must marshal to
         // the UI thread themselves.
