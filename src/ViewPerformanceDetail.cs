@@ -246,7 +246,7 @@ namespace Leap.Timesheet.ObjectModel
           try
           {
             // As in the chart view, only a Running thread is aborted, so two calculations can
-            // overlap and both add into the same totals.
+            // overlap; each adds into its own locals and stores its totals when it finishes.
             _updateThread.Abort();
           }
           catch (ThreadAbortException) { }
@@ -271,10 +271,10 @@ namespace Leap.Timesheet.ObjectModel
       try
       {
         // initialise
-        BillableTime = 0;
-        BillableValue = 0;
-        NonBillableTime = 0;
-        FirmTime = 0;
+        double billableTime = 0;
+        decimal billableValue = 0;
+        double nonBillableTime = 0;
+        double firmTime = 0;
 
         // get our list of entries
         List<TimeEntry> employeeTimesheets;
@@ -309,17 +309,21 @@ namespace Leap.Timesheet.ObjectModel
         {
           if (te.IsBillable)
           {
-            BillableTime += te.Hours;
-            BillableValue += te.IncludesTax ? te.Total / taxDivisor : te.Total;
+            billableTime += te.Hours;
+            billableValue += te.IncludesTax ? te.Total / taxDivisor : te.Total;
           }
           else
           {
-            NonBillableTime += te.Hours;
+            nonBillableTime += te.Hours;
           }
           // Firm time is counted apart from the billable split, so an entry can add to both firm
           // time and billable or non-billable time.
-          if (te.IsFirmTime) FirmTime += te.Hours;
+          if (te.IsFirmTime) firmTime += te.Hours;
         }
+        BillableTime = billableTime;
+        BillableValue = billableValue;
+        NonBillableTime = nonBillableTime;
+        FirmTime = firmTime;
 
         // fire the event
         OnRefreshed();
