@@ -1,6 +1,6 @@
 #!/bin/sh
 # A stand-in for the accounting and documents desktop programs that the timesheet client hands
-# matters to (J19). Usage: desktop-program.sh "<process name>"
+# matters to. Usage: desktop-program.sh "<process name>"
 # It runs under the given process name (a copy of this machine's sh named so, which is what the
 # client's process lookup sees), shows each request file the client writes into $TMPDIR/AccDoc,
 # and removes it, as the real program does once it has acted on it.

@@ -14,7 +14,7 @@ using App = Leap.Timesheet.ObjectModel.Application;
 namespace Leap.Timesheet.Tests
 {
     /// <summary>
-    /// Jobs that end in another program (issue 9): the accounting program, the browser, and a
+    /// Jobs that end in another program: the accounting program, the browser, and a
     /// program that asks the hosted service for a new slip.
     /// </summary>
     [Collection("Application")]

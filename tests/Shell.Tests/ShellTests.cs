@@ -11,7 +11,7 @@ using App = Leap.Timesheet.ObjectModel.Application;
 namespace Leap.Timesheet.Tests
 {
     /// <summary>
-    /// The jobs a user does in the main window (issue 8), through the window's own bars and grids.
+    /// The jobs a user does in the main window, through the window's own bars and grids.
     /// </summary>
     [Collection("Application")]
     public class ShellTests
