@@ -1,233 +1,320 @@
 using System;
+using System.ComponentModel;
 using System.Collections.Generic;
+using Leap.Timesheet.Common;
 
 namespace Leap.Timesheet.ObjectModel
 {
-    public enum ColumnAlignment
+    public class Columns : ApplicationObjectCollection<Column>
     {
-        Left,
-        Right,
-        Center
-    }
+        #region Events
 
-    /// <summary>
-    /// Base for items that announce save and delete; subclasses overriding Save or Delete must
-    /// raise the events themselves.
-    /// </summary>
-    public abstract class ItemBase
-    {
-        public event EventHandler Deleted;
-        public event EventHandler Saved;
+        public event EventHandler<DataEventArgs<Column>> ColumnAdded;
+        public event EventHandler<DataEventArgs<Column>> ColumnFocused;
+        public event EventHandler ColumnsCleared;
 
-        public virtual void Save()
+        #endregion Events
+
+        #region Fields
+
+        readonly Application _application;
+        protected Application Application
         {
-            OnSaved();
+            get { return _application; }
         }
 
-        public virtual void Delete()
-        {
-            OnDeleted();
-        }
+        #endregion Fields
 
-        protected void OnSaved()
-        {
-            var handler = Saved;
-            if (handler != null) handler(this, new EventArgs());
-        }
-
-        protected void OnDeleted()
-        {
-            var handler = Deleted;
-            if (handler != null) handler(this, new EventArgs());
-        }
-    }
-
-    public abstract class Column : ItemBase
-    {
-        private readonly string _propertyName;
-        private readonly string _key;
-        private readonly ColumnAlignment _alignment;
-        private readonly ColumnType _columnType;
-        private readonly Columns _parent;
-
-        public event EventHandler Focused;
-        public bool HighlightWhenEntered { get; set; }
-        public bool IsReadOnly { get; set; }
-        public string Format { get; set; }
-
-        public bool HasFormatting
-        {
-            get { return !String.IsNullOrEmpty(Format); }
-        }
-
-        public ColumnAlignment Alignment
-        {
-            get { return _alignment; }
-        }
-
-        public string Key
-        {
-            get { return _key; }
-        }
-
-        public string HeaderText { get; set; }
-        public int Width { get; set; }
-
-        public string PropertyName
-        {
-            get { return _propertyName; }
-        }
-
-        public ColumnType ColumnType
-        {
-            get { return _columnType; }
-        }
-
-        protected Columns Parent
-        {
-            get { return _parent; }
-        }
+        #region Constructors
 
         /// <summary>
-        /// Looked up on each call, so the value follows reordering of the parent collection.
+        /// Loading starts when the user is authenticated and saving happens when the application is
+        /// closing; the constructor only subscribes to those two events.
         /// </summary>
-        public int Index
+        public Columns(Application application)
         {
-            get { return Parent.IndexOf(this); }
+            _application = application;
+            _application.LogOnManager.Authenticated += OnAuthenticated;
+            _application.Closing += OnClosing;
         }
 
-        public Column(Columns parent, string key, string propertyName, string headerText, ColumnType columnType, ColumnAlignment alignment, int width)
-        {
-            _parent = parent;
-            _key = key;
-            _propertyName = propertyName;
-            _columnType = columnType;
-            HeaderText = headerText;
-            Width = width;
-            _alignment = alignment;
-            // Units, Each and Quantity columns start with highlighting on entry; the setter can
-            // change this later.
-            HighlightWhenEntered = IsDefaultHighlighted(key);
-        }
+        #endregion Constructors
 
-        protected virtual bool IsActive
-        {
-            get { return (this == Application.Instance.ActiveColumn); }
-        }
+        #region EventHandlers
 
         /// <summary>
-        /// Does nothing when this column is already active, so Focused is raised only on a real
-        /// change.
+        /// Any exception is logged and swallowed. In that case Loaded is never raised, and the grid
+        /// may be left with a partial column set.
         /// </summary>
-        public void Focus()
+        protected virtual void OnAuthenticated(Object sender, EventArgs args)
         {
-            if (IsActive)
-                return;
-
-            OnFocused();
-        }
-
-        private void OnFocused()
-        {
-            if (Focused != null)
-                Focused(this, new EventArgs());
-        }
-
-        private static bool IsDefaultHighlighted(string key)
-        {
-            switch (key)
+            try
             {
-                case "Units":
-                case "Each":
-                case "Quantity":
-                    return true;
+                //Load Billing Rates On the Form
+                _application.StartupUI.UpdateProgressBar(67, "Loading Time Entries...");
+                _application.BillingRateNames.Populate(_application.DataProvider);
+
+                //Check if the previous settings of columns exists
+                List<Column> retrievedColumns = _application.ConfigurationProvider.GetColumns(this);
+
+                // The flag is set before the columns are added. Once GetColumns has returned,
+                // closing will save the layout even if adding the columns fails.
+                IsColumnsLoaded = true;
+
+                // An empty saved layout is treated as "no settings", so the default column set is
+                // used instead.
+                if (retrievedColumns.Count > 0)
+                    AddRange(retrievedColumns);
+                else
+                    AddRange(DefaultColumnSetup);
+
+                OnLoaded();
             }
-
-            return false;
+            catch (Exception e)
+            {
+                LogHelper.LogError("Unable to load columns during authentication.", e);
+            }
         }
-    }
 
-    public class TimeEntryColumn : Column
-    {
-        public TimeEntryColumn(Columns parent, string key, string propertyName, string headerText, ColumnType columnType, ColumnAlignment alignment, int width)
-            : base(parent, key, propertyName, headerText, columnType, alignment, width)
+        public override void Clear()
         {
+            try
+            {
+                base.Clear();
+                OnColumnsCleared();
+            }
+            catch (Exception e)
+            {
+                LogHelper.LogError("Unable to clear columns.", e);
+            }
         }
 
         /// <summary>
-        /// Compares with the time entry grid's active column; cost recovery columns use their own
-        /// active column instead.
+        /// Each column is wired to the collection's events before ColumnAdded is raised. A failure
+        /// is logged and swallowed, so the item may already be in the list even though ColumnAdded
+        /// was never raised.
         /// </summary>
-        protected override bool IsActive
+        protected override void Insert(Int32 index, Object value)
         {
-            get { return (this == Application.Instance.ActiveColumn); }
-        }
-    }
+            try
+            {
+                Column column = value as Column;
 
-    public class CheckBoxColumn : TimeEntryColumn
-    {
-        public CheckBoxColumn(Columns parent, string key, string propertyName, string headerText, ColumnType columnType, ColumnAlignment alignment, int width, bool isReadOnly = false)
-            : base(parent, key, propertyName, headerText, columnType, alignment, width)
+                base.Insert(index, value);
+
+                column.Focused += delegate(Object sender, EventArgs e)
+                {
+                    OnColumnFocused((Column)sender);
+                };
+
+                OnColumnAdded(column);
+            }
+            catch (Exception e)
+            {
+                LogHelper.LogError("Unable to insert columns.", e);
+            }
+        }
+
+        protected virtual void OnClosing(Object sender, EventArgs e)
         {
-            IsReadOnly = isReadOnly;
+            try
+            {
+                _application.UpdateClosingScreenProgressBar(35, "Closing. Saving TimeEntry Column Settings.....");
+                //Save Data
+                if (IsColumnsLoaded)
+                {
+                    _application.ConfigurationProvider.SaveColumns();
+                }
+            }
+            catch (Exception ex)
+            {
+                LogHelper.LogError("Unable to save column configurations.", ex);
+            }
         }
-    }
 
-    public class ComboBoxColumn : TimeEntryColumn
-    {
-        #region Private Members
+        #endregion EventHandlers
 
-        private List<string> _dataSource;
+        #region Properties
 
+        public List<String> VisibleColumns
+        {
+            get
+            {
+                List<String> visibleColumnKeys = new List<string>();
+
+                try
+                {
+                    foreach (Column column in this)
+                        visibleColumnKeys.Add(column.Key);
+                }
+                catch (Exception e)
+                {
+                    LogHelper.LogError("Unable to load a list of visible columns.", e);
+                }
+
+                return visibleColumnKeys;
+            }
+        }
+
+        /// <summary>
+        /// A new list is built on every call. Numbers such as 100 are widths passed to GetColumn,
+        /// and the order here is the column order. If a GetColumn call throws, the columns built so
+        /// far are still returned.
+        /// </summary>
+        public virtual List<Column> DefaultColumnSetup
+        {
+            get
+            {
+                //MatterNumber, Client, Matter, TaskCode, Description, Comment, Units, Hours, Elapsed, Rate, Value
+                List<Column> dcs = new List<Column>();
+
+                try
+                {
+                    dcs.Add(ColumnSource.GetColumn(this, "MatterNumber", 100));
+                    dcs.Add(ColumnSource.GetColumn(this, "Client", 100));
+                    dcs.Add(ColumnSource.GetColumn(this, "Matter", 117));
+                    dcs.Add(ColumnSource.GetColumn(this, "TaskCode", 54));
+                    dcs.Add(ColumnSource.GetColumn(this, "Description", 100));
+                    dcs.Add(ColumnSource.GetColumn(this, "Comment", 100));
+                    dcs.Add(ColumnSource.GetColumn(this, "Units", 43));
+                    dcs.Add(ColumnSource.GetColumn(this, "HoursQuantity", 86));
+                    dcs.Add(ColumnSource.GetColumn(this, "Elapsed", 54));
+                    dcs.Add(ColumnSource.GetColumn(this, "Rate", 86));
+                    dcs.Add(ColumnSource.GetColumn(this, "Value", 58));
+                }
+                catch (Exception e)
+                {
+                    LogHelper.LogError("Unable to load a list of default columns.", e);
+                }
+
+                return dcs;
+            }
+        }
+
+        /// <summary>
+        /// Elapsed and Units are the column keys the user cannot remove.
+        /// </summary>
+        public virtual List<String> CompulsoryColumns
+        {
+            get
+            {
+                List<String> cc = new List<String>();
+
+                try
+                {
+                    cc.Add("Elapsed");
+                    cc.Add("Units");
+                }
+                catch (Exception e)
+                {
+                    LogHelper.LogError("Unable to load a list of compulsory columns.", e);
+                }
+
+                return cc;
+            }
+        }
+
+        /// <summary>
+        /// Every known column key except the ones currently shown. For example, if 20 keys exist
+        /// and 11 are shown, 9 are returned.
+        /// </summary>
+        public virtual List<String> HiddenColumns
+        {
+            get
+            {
+                List<String> hidden = ColumnSource.GetAllColumnKeys();
+
+                try
+                {
+                    foreach (Column column in this)
+                    {
+                        if (hidden.Contains(column.Key))
+                            hidden.Remove(column.Key);
+                    }
+                }
+                catch (Exception e)
+                {
+                    LogHelper.LogError("Unable to load a list of hidden columns.", e);
+                }
+
+                return hidden;
+            }
+        }
+
+        public Boolean IsColumnsLoaded { get; set; }
+
+        #endregion Properties
+
+        /// <summary>
+        /// Matching is exact and case-sensitive on Key. Returns null when no column matches.
+        /// </summary>
+        public Column FindByName(String sColName)
+        {
+            for(int i=0;i<Count;i++)
+                if (this[i].Key == sColName)
+                    return this[i];
+            return null;
+        }
+        #region EventHandlers
+
+        private void OnColumnAdded(Column column)
+        {
+            if (ColumnAdded != null)
+                ColumnAdded(this, new DataEventArgs<Column>(column));
+        }
+
+        private void OnColumnFocused(Column column)
+        {
+            if (ColumnFocused != null)
+                ColumnFocused(this, new DataEventArgs<Column>(column));
+        }
+
+        private void OnColumnsCleared()
+        {
+            if (ColumnsCleared != null)
+                ColumnsCleared(this, new EventArgs());
+        }
         #endregion
 
-        public event EventHandler<DataEventArgs<int>> SelectedIndexChanged;
-
-        public virtual List<string> DataSource
+        /// <summary>
+        /// Gets the index of the first column that isn't a column that is editble for the matter (Client, Matter, Matter #).
+        /// </summary>
+        public int FirstNonMatterColumnIndex
         {
-            get { return _dataSource; }
+            get
+            {
+                for (int i = 0; i < Count; i++)
+                {
+                    ColumnType columnType = this[i].ColumnType;
+
+                    if (columnType != ColumnType.MatterColumn)
+                        return i;
+                }
+
+                // Returns -1 when there are no columns or every column is a matter column.
+                return -1;
+            }
         }
 
-        public ComboBoxColumn(Columns parent, string key, string propertyName, string headerText, ColumnType columnType, ColumnAlignment alignment, int width, List<string> datasource)
-            : base(parent, key, propertyName, headerText, columnType, alignment, width)
-        {
-            _dataSource = datasource;
-        }
 
         /// <summary>
-        /// Raises the event only; the column keeps no selected index of its own.
+        /// Gets the index of the first column that isn't a column that is editble for the task (Task Code).
         /// </summary>
-        public void SelectIndex(int index)
+        public int FirstNonTaskColumnIndex
         {
-            OnSelectedIndexChanged(index);
-        }
+            get
+            {
+                for (int i = 0; i < Count; i++)
+                {
+                    ColumnType columnType = this[i].ColumnType;
 
-        private void OnSelectedIndexChanged(int index)
-        {
-            if (SelectedIndexChanged != null)
-                SelectedIndexChanged(this, new DataEventArgs<int>(index));
-        }
-    }
+                    if (columnType != ColumnType.TaskColumn)
+                        return i;
+                }
 
-    public class CostRecoveryColumn : Column
-    {
-        public CostRecoveryColumn(Columns parent, string key, string propertyName, string headerText, ColumnType columnType, ColumnAlignment alignment, int width)
-            : base(parent, key, propertyName, headerText, columnType, alignment, width)
-        {
-        }
-
-        protected override bool IsActive
-        {
-            get { return (this == Application.Instance.CostRecoveryActiveColumn); }
-        }
-    }
-
-    public class CostRecoveryCheckBoxColumn : CostRecoveryColumn
-    {
-        public CostRecoveryCheckBoxColumn(Columns parent, string key, string propertyName, string headerText, ColumnType columnType, ColumnAlignment alignment, int width, bool isReadOnly = false)
-            : base(parent, key, propertyName, headerText, columnType, alignment, width)
-        {
-            IsReadOnly = isReadOnly;
+                // Returns -1 when there are no columns or every column is a task column.
+                return -1;
+            }
         }
     }
 }
