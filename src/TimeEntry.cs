@@ -960,7 +960,7 @@ namespace Leap.Timesheet.ObjectModel
         }
 
         /// <summary>
-        /// Timer method - bug fixed 08/06/2010
+        /// Timer method
         /// </summary>
         /// <param name="sender"></param>
         /// <param name="e"></param>
@@ -1773,7 +1773,7 @@ namespace Leap.Timesheet.ObjectModel
         }
 
         /// <summary>
-        /// Real Date Time Variable with minor bug fix for Date Only
+        /// Real Date Time Variable for Date Only
         /// </summary>
         public virtual DateTime DateStartDateTime
         {

@@ -102,7 +102,7 @@ namespace Leap.Timesheet.ObjectModel
         }
 
         /// <summary>
-        /// Happens when a time entry has changed from the database; updates the incomplete, locally saved Time Entry and its timer state(B17270).
+        /// Happens when a time entry has changed from the database; updates the incomplete, locally saved Time Entry and its timer state.
         /// </summary>
         void TimeEntries_TimeEntryChanged(object sender, DataEventArgs<TimeEntry> e)
         {
@@ -121,7 +121,7 @@ namespace Leap.Timesheet.ObjectModel
         }
 
         /// <summary>
-        /// Happens when a cost recovery has changed from the database; updates the locally saved Cost Recovery(B17270).
+        /// Happens when a cost recovery has changed from the database; updates the locally saved Cost Recovery.
         /// </summary>
         void CostRecoveries_CostRecoveryChanged(object sender, DataEventArgs<CostRecovery> e)
         {
@@ -141,7 +141,7 @@ namespace Leap.Timesheet.ObjectModel
         /// </summary>
         public IRow AddTimeEntry(AddRowMethod method)
         {
-            // Initiating our new time entry(B17270)
+            // Initiating our new time entry
             TimeEntry newTimeEntry = new TimeEntry(this as Worksheet, true);
 
             // A fresh GUID per entry, recorded on the application as the entry currently being
@@ -211,7 +211,7 @@ namespace Leap.Timesheet.ObjectModel
         /// </summary>
         public IRow AddCostRecoveryRow(AddRowMethod method)
         {
-            // Initiating our new cost recovery(B17270)
+            // Initiating our new cost recovery
             CostRecovery newCost = new CostRecovery(this as Worksheet, true);
 
             newCost.UUIDString = Guid.NewGuid().ToString();
