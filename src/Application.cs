@@ -1274,13 +1274,13 @@ namespace Leap.Timesheet.ObjectModel
 			if (ActiveUser == null || lstSelectedRows == null) return;
 			for ( int i = 0; i < lstSelectedRows.Count; i++)
 			{
-				CostRecovery te = lstSelectedRows[i] as CostRecovery;
-				if (te == null) continue;
-				if (!te.AllowDelete)
+				CostRecovery costRecovery = lstSelectedRows[i] as CostRecovery;
+				if (costRecovery == null) continue;
+				if (!costRecovery.AllowDelete)
 				{
 					invoicedCounter++;
 				}
-				if (te.StaffEnteredById != ActiveUser.Id)
+				if (costRecovery.StaffEnteredById != ActiveUser.Id)
 				{
 					staffCounter++;					
 				}
@@ -1296,8 +1296,8 @@ namespace Leap.Timesheet.ObjectModel
 				{
 					for (int i = 0; i < lstSelectedRows.Count; i++)
 					{
-						CostRecovery te = (lstSelectedRows[i] as CostRecovery);
-						if (te != null) te.Delete();
+						CostRecovery costRecovery = (lstSelectedRows[i] as CostRecovery);
+						if (costRecovery != null) costRecovery.Delete();
 					}					
 				}				
 			}

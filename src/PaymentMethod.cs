@@ -148,16 +148,16 @@ namespace Leap.Timesheet.ObjectModel
             if (PaymentMethodAutoSuggestService.PaymentMethodDictionary.
                   ContainsKey(searchFor.ToLower()))
             {
-                List<PaymentMethod> matterList =
+                List<PaymentMethod> paymentMethods =
                     PaymentMethodAutoSuggestService.PaymentMethodDictionary[searchFor.ToLower()];
-                if (matterList.Count == 1)
+                if (paymentMethods.Count == 1)
                 {
-                    return matterList[0];
+                    return paymentMethods[0];
                 }
 
                 // Unlike Matter.Parse, an empty list under a matching key falls through to Empty
                 // instead of going to the find provider.
-                if (matterList.Count > 1)
+                if (paymentMethods.Count > 1)
                 {
                     return Application.Instance.FindProvider.FindPaymentMethod(value);
                 }

@@ -110,20 +110,20 @@ namespace Leap.Timesheet.ObjectModel
         /// </summary>
         private static AutoCompleteStringCollection GetTimeEntryTaskStringCollection()
         {
-            var matterCollection = new AutoCompleteStringCollection();
+            var taskCollection = new AutoCompleteStringCollection();
             List<Task> tasks = Application.Instance.Tasks.ToList();
             
             foreach ( var task in tasks )
             {
                 // Deleted tasks are skipped and each code is added once. A task with a negative
                 // Type lands in neither list.
-                if ( task.IsTimeEntryTask && !matterCollection.Contains( task.Code ) && !task.IsDeleted )
+                if ( task.IsTimeEntryTask && !taskCollection.Contains( task.Code ) && !task.IsDeleted )
                 {
-                    matterCollection.Add( task.Code );
+                    taskCollection.Add( task.Code );
                 }
             }
 
-            return matterCollection;
+            return taskCollection;
         }
 
         /// <summary>
@@ -131,18 +131,18 @@ namespace Leap.Timesheet.ObjectModel
         /// </summary>
         private static AutoCompleteStringCollection GetCostRecoveryTaskStringCollection()
         {
-            var matterCollection = new AutoCompleteStringCollection();
+            var taskCollection = new AutoCompleteStringCollection();
             List<Task> tasks = Application.Instance.Tasks.ToList();
             
             foreach ( var task in tasks )
             {
-                if ( task.IsCostRecoveryTask && !matterCollection.Contains( task.Code ) && !task.IsDeleted )
+                if ( task.IsCostRecoveryTask && !taskCollection.Contains( task.Code ) && !task.IsDeleted )
                 {
-                    matterCollection.Add( task.Code );
+                    taskCollection.Add( task.Code );
                 }
             }
 
-            return matterCollection;
+            return taskCollection;
         }
 
         #endregion
