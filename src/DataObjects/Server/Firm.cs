@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Data.SqlTypes;
 using System.Xml.Serialization;
 using System.Xml;
 using Leap.Timesheet.Client.Data;
@@ -102,9 +103,9 @@ namespace Leap.Timesheet.ObjectModel.DataObjects.Server
             {
                 // 1753-01-01 is the lowest date a SQL Server datetime accepts, so earlier values
                 // such as DateTime.MinValue are raised to it before being stored.
-                if (m_LastResynchDate < new DateTime(1753, 1, 1, 0, 0, 0))
+                if (m_LastResynchDate < SqlDateTime.MinValue.Value)
                 {
-                    m_LastResynchDate = new DateTime(1753, 1, 1, 0, 0, 0);
+                    m_LastResynchDate = SqlDateTime.MinValue.Value;
                 }
                 return m_LastResynchDate;
             }
@@ -112,9 +113,9 @@ namespace Leap.Timesheet.ObjectModel.DataObjects.Server
             {
                 // The clamp here checks the old field value, not the incoming one, and the
                 // assignment below overwrites it; only the getter guarantees the 1753 floor.
-                if (m_LastResynchDate < new DateTime(1753, 1, 1, 0, 0, 0))
+                if (m_LastResynchDate < SqlDateTime.MinValue.Value)
                 {
-                    m_LastResynchDate = new DateTime(1753, 1, 1, 0, 0, 0);
+                    m_LastResynchDate = SqlDateTime.MinValue.Value;
                 }
                 m_LastResynchDate = value;
             }
