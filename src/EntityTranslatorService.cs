@@ -472,7 +472,6 @@ namespace Leap.Timesheet.ObjectModel
             laTimeEntry.Comments            = timeEntry.Comments;
 
             DateTime dtResult;
-            dtResult = new DateTime();
             // If DateStart cannot be parsed, dtResult is DateTime.MinValue and is sent as
             // "0001/01/01" rather than as an empty string.
             DateTime.TryParse(timeEntry.DateStart, out dtResult);
@@ -781,7 +780,6 @@ namespace Leap.Timesheet.ObjectModel
                     return null;
 
                 DateTime dtValue;
-                dtValue = new DateTime();
                 // If DateStart cannot be parsed, dtValue becomes DateTime.MinValue. Whether the
                 // entry is then added depends on how the date filter treats that value.
                 DateTime.TryParse(costRecovery.DateStart, out dtValue);
@@ -1000,7 +998,6 @@ namespace Leap.Timesheet.ObjectModel
 
             // Time stored in DateStart must be in local time
             DateTime dtResult;
-            dtResult = new DateTime();
             // An unparsable date, or one earlier than SqlDateTime.MinValue, is stored as null, as
             // in the time entry overload.
             if (DateTime.TryParse(entry.DateStart, out dtResult) && dtResult >= SqlDateTime.MinValue.Value)
@@ -1050,13 +1047,11 @@ namespace Leap.Timesheet.ObjectModel
 
             // Time stored in DateStart must be in local time
             DateTime dtResult;
-            SqlBoolean blIsValidTS;
-            blIsValidTS = DateTime.TryParse(entry.DateStart, out dtResult);
 
             // DateStart is kept only when it parses and is on or after SqlDateTime.MinValue
             // (1753-01-01), the earliest value the SQL datetime type accepts. Otherwise it is
             // stored as null.
-            if ((bool)blIsValidTS)
+            if (DateTime.TryParse(entry.DateStart, out dtResult))
                 if (dtResult >= SqlDateTime.MinValue)
                     item.DateStart = dtResult;
                 else
@@ -1101,7 +1096,6 @@ namespace Leap.Timesheet.ObjectModel
             item.Comments                   = laTimeEntry.Comments;
 
             DateTime dtResult;
-            dtResult = new DateTime();
             if (DateTime.TryParse(laTimeEntry.DateStart, out dtResult) && dtResult >= SqlDateTime.MinValue.Value)
                 item.DateStart = dtResult;
             else

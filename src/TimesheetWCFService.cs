@@ -89,9 +89,7 @@ namespace Leap.Timesheet.ObjectModel
                     smb.HttpGetUrl = new Uri("http://" + Application.LocalHostAlias + ":" + sPort + "/TimesheetService/WSDL");
                     smb.HttpGetEnabled = true;
 
-                    smb.ToString();
                     _serviceHost.Description.Behaviors.Add(smb);
-                    smb.HttpGetUrl.ToString();
                 }
 
                 // A failure to open, such as the port already being in use, is only logged. The
