@@ -63,10 +63,7 @@ namespace Leap.Timesheet.Tests
                     "BudgetDailyBillHours FLOAT, BudgetDailyNonBillHours FLOAT, BudgetDailyRate NUMERIC)",
                     "CREATE TABLE Matter (Id INTEGER PRIMARY KEY, ExternalId INT, FileNumber NVARCHAR(255))",
                     "CREATE TABLE Task (Id INTEGER PRIMARY KEY, ExternalId INT, Code NVARCHAR(50))",
-                    "CREATE TABLE TimeEntry (Id INTEGER PRIMARY KEY, ExternalId INT, StaffId INT, StaffEnteredById INT, MatterId INT, TaskId INT, " +
-                    "InvoiceId INT, Description NVARCHAR(4000), Comments NVARCHAR(4000), DateStart DATETIME, TimeStart NVARCHAR(20), Elapsed INT, " +
-                    "UnitLength INT, Rate NUMERIC, Total NUMERIC, IncludesTax BIT, IsBillable BIT, IsFirmTime BIT, IsDeleted BIT, IsHeld BIT, " +
-                    "Version INT, VersionOnServer INT, Uuid UNIQUEIDENTIFIER, TsSeqNumber BIGINT, LacSeqNumber INT, InvoiceStatusSeqNumber INT)",
+                    TestEnvironment.LegacyTimeEntryTable,
                     "INSERT INTO Staff VALUES (7, 1, 'Alice', 'Archer', '', 'alice', '" + Cryptography.Encrypt("alice-pass") + "', 'AA', 300, 350, 450, 200, 120, 0, 1, '" +
                     System.Environment.MachineName + "', 6, 1.5, 1636)",
                     "INSERT INTO Matter VALUES (4, 2, '2026-0002')",

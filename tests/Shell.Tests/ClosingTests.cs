@@ -65,10 +65,7 @@ namespace Leap.Timesheet.Tests
                 connection.Open();
                 // An older client's settings and 26-column time entry table, holding an entry that never reached the
                 // server; the upgrade's logon by computer user and no password is refused, so the entry is not accepted.
-                new SqliteCommand("CREATE TABLE TimeEntry (Id INTEGER PRIMARY KEY, ExternalId INT, StaffId INT, StaffEnteredById INT, MatterId INT, TaskId INT, " +
-                    "InvoiceId INT, Description NVARCHAR(4000), Comments NVARCHAR(4000), DateStart DATETIME, TimeStart NVARCHAR(20), Elapsed INT, " +
-                    "UnitLength INT, Rate NUMERIC, Total NUMERIC, IncludesTax BIT, IsBillable BIT, IsFirmTime BIT, IsDeleted BIT, IsHeld BIT, " +
-                    "Version INT, VersionOnServer INT, Uuid UNIQUEIDENTIFIER, TsSeqNumber BIGINT, LacSeqNumber INT, InvoiceStatusSeqNumber INT)", connection).ExecuteNonQuery();
+                new SqliteCommand(TestEnvironment.LegacyTimeEntryTable, connection).ExecuteNonQuery();
                 new SqliteCommand("INSERT INTO TimeEntry VALUES (1, 0, 2, 2, 1, 1, 0, 'Unsent legacy note', '', '" + DateTime.Today.ToString("yyyy-MM-dd") +
                     " 00:00:00', '09:00:00', 1800, 6, 250, 125, 0, 1, 0, 0, 0, 2, 1, '" + uuid + "', 0, 0, 0)", connection).ExecuteNonQuery();
             }

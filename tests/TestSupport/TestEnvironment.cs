@@ -31,6 +31,15 @@ namespace Leap.Timesheet.Tests
         public string Address { get { return "http://127.0.0.1:" + Port; } }
         private readonly List<Process> _servers = new List<Process>();
 
+        /// <summary>
+        /// The time entry table of an older client's local database: 26 columns, where the current layout has 28.
+        /// </summary>
+        public const string LegacyTimeEntryTable =
+            "CREATE TABLE TimeEntry (Id INTEGER PRIMARY KEY, ExternalId INT, StaffId INT, StaffEnteredById INT, MatterId INT, TaskId INT, " +
+            "InvoiceId INT, Description NVARCHAR(4000), Comments NVARCHAR(4000), DateStart DATETIME, TimeStart NVARCHAR(20), Elapsed INT, " +
+            "UnitLength INT, Rate NUMERIC, Total NUMERIC, IncludesTax BIT, IsBillable BIT, IsFirmTime BIT, IsDeleted BIT, IsHeld BIT, " +
+            "Version INT, VersionOnServer INT, Uuid UNIQUEIDENTIFIER, TsSeqNumber BIGINT, LacSeqNumber INT, InvoiceStatusSeqNumber INT)";
+
         public static string RepoDir
         {
             get
