@@ -58,8 +58,8 @@ namespace Leap.Timesheet.ObjectModel
                 string sEndPointUrl = "http://" + Application.LocalHostAlias + ":" + sPort + "/TimesheetService";
 
                 BasicHttpBinding rBinding = new BasicHttpBinding();
-                // StrongWildcard makes the endpoint answer for any host name on this port.
-                rBinding.HostNameComparisonMode = HostNameComparisonMode.StrongWildcard;
+                // Exact makes the endpoint answer only for the host name in its address.
+                rBinding.HostNameComparisonMode = HostNameComparisonMode.Exact;
                 rBinding.Security.Transport.ProxyCredentialType = HttpProxyCredentialType.Windows;
                 // No transport or message security, so the proxy credential setting above has no
                 // effect on calls.
