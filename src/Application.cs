@@ -1526,7 +1526,7 @@ namespace Leap.Timesheet.ObjectModel
 				encodedText = authentication.GetBase64Encoded();
 				if (!string.IsNullOrEmpty(encodedText))
 				{
-					string link = string.Format("{0}{1}", "http://www.vendor.example/wiki.aspx?access=", encodedText);
+					string link = string.Format("{0}{1}", "https://www.vendor.example/wiki.aspx?access=", encodedText);
 					Process.Start(browserPath, link);
 				}
 				else
@@ -1549,7 +1549,7 @@ namespace Leap.Timesheet.ObjectModel
 				string encodedText = CherwellAuthentication.FromServerSettings(this.ServerSettings).GetBase64Encoded();
 				if (!string.IsNullOrEmpty(encodedText))
 				{
-					string link = string.Format("{0}{1}", "http://www.vendor.example/NhdPortal.aspx?access=", encodedText);
+					string link = string.Format("{0}{1}", "https://www.vendor.example/NhdPortal.aspx?access=", encodedText);
 					Process.Start(browserPath, link);
 				}
 				else
