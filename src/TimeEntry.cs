@@ -235,14 +235,14 @@ namespace Leap.Timesheet.ObjectModel
                                     // are taken.
                                     if (TimerState != TimeEntryTimerState.Active)
                                     {
-                                        // Translate marks the entry dirty, so MarkClean must
-                                        // follow it, before the save, so the local copy records
-                                        // the server state as current.
+                                        // Translate marks the entry dirty, so the save writes
+                                        // the server state locally; MarkClean follows it, so the
+                                        // entry is then current.
                                         Translate(laTimeEntry);
-                                        MarkClean();
 
                                         //update saved record
                                         Save(true);
+                                        MarkClean();
                                         result = true;
                                     }
                                     else
@@ -266,10 +266,10 @@ namespace Leap.Timesheet.ObjectModel
                                     if (TimerState != TimeEntryTimerState.Active)
                                     {
                                         Translate(laTimeEntry);
-                                        MarkClean();
 
                                         //update saved record
                                         Save(true);
+                                        MarkClean();
                                         result = true;
                                     }
                                     else
