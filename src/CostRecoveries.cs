@@ -129,21 +129,21 @@ namespace Leap.Timesheet.ObjectModel
                 // The temporary record is saved before the dirty items are looped over.
                 _application.SaveTempLaCostRecovery();
 
-                // The inner catch logs a failing item save but stops the loop, so later dirty
-                // items are not saved.
-                try
+                // Each item has its own try so one failed save does not stop the rest being
+                // saved.
+                foreach (CostRecovery cr in this)
                 {
-                    foreach (CostRecovery cr in this)
+                    try
                     {
                         if (cr.IsDirty)
                         {
                             cr.Save(false);
                         }
                     }
-                }
-                catch (Exception exception)
-                {
-                    LogHelper.LogError("CostRecoveries:OnClosing() - Error occurs in TimeEntries repository OnClosing - Saving a single entry.", exception);
+                    catch (Exception exception)
+                    {
+                        LogHelper.LogError("CostRecoveries:OnClosing() - Error occurs in TimeEntries repository OnClosing - Saving a single entry.", exception);
+                    }
                 }
             }
             catch (Exception ex)
