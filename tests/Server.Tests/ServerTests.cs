@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Threading;
 using System.Windows.Forms;
+using Leap.Timesheet.Client.Core;
 using Leap.Timesheet.Common;
 using Leap.Timesheet.ObjectModel;
 using Leap.Timesheet.ObjectModel.DataObjects.Server;
@@ -109,6 +110,23 @@ namespace Leap.Timesheet.Tests
             LaTimeEntry held = OnServer(entry.ExternalId);
             Assert.Equal("Drafted settlement terms", held.Description);
             Assert.Equal(entry.UUIDString, held.UUID);
+        }
+
+        [Fact]
+        public void AServerReplyHeldForTheEditedRowIsStoredLocallyWhenApplied()
+        {
+            TimeEntry entry = SaveNewEntry("Reviewed the lease", 2);
+            Application.Synchronize();
+            // The upload gives the entry its id; the download that follows hands its keys back.
+            ServerSession.WaitFor(() => entry.ExternalId > 0 && entry.IsDirty, "the entry's keys from the server");
+
+            // The server has since moved the entry's invoice status on.
+            LaTimeEntry reply = OnServer(entry.ExternalId);
+            reply.InvStatusSeqNumber += 5;
+            entry.SaveTempEntry(reply);
+            Assert.True(entry.UpdateEntryFromBuffer());
+            Assert.Equal(reply.InvStatusSeqNumber, BusinessLogic.GetTimeEntry(entry.UUID).InvoiceStatusSeqNumber);
+            Assert.False(entry.IsDirty);
         }
 
         [Fact]

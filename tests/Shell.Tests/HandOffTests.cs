@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.NetworkInformation;
+using System.Net.Sockets;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
@@ -104,13 +107,14 @@ namespace Leap.Timesheet.Tests
         public void WikiHelpHandsTheBrowserALinkCarryingTheFirmsSupportLogon()
         {
             string log = Path.Combine(Path.GetTempPath(), "browser-links.txt");
+            File.Delete(log);
             Environment.SetEnvironmentVariable("BROWSER", Path.Combine(TestEnvironment.RepoDir, "stubs", "Browser", "record-link.sh"));
             Environment.SetEnvironmentVariable("BROWSER_LOG", log);
             Ui.Click(Ui.MenuItem(string.Empty, "Wiki Help..."));
             Ui.Until(() => File.Exists(log) && File.ReadAllText(log).Length > 0, "the browser");
 
             string link = File.ReadAllLines(log).Last();
-            const string wiki = "http://www.vendor.example/wiki.aspx?access=";
+            const string wiki = "https://www.vendor.example/wiki.aspx?access=";
             Assert.StartsWith(wiki, link);
             string access = Encoding.ASCII.GetString(Convert.FromBase64String(link.Substring(wiki.Length)));
             LeapWikiAuthentication logon = XmlHelper.Deserialize<LeapWikiAuthentication>(access);
@@ -125,6 +129,11 @@ namespace Leap.Timesheet.Tests
             var client = new TimesheetServiceClient("BasicHttpBinding_ITimesheetService");
             client.PerformAction("<Timesheet><PerformAction><Matter>2026-0003</Matter><RecordType>TimeEntry</RecordType></PerformAction></Timesheet>");
             client.Close();
+            // The service answers on this machine alone: not on its address on the network.
+            IPAddress outside = NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address)
+                .FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a));
+            if (outside != null)
+                Assert.Throws<SocketException>(() => new TcpClient().Connect(outside, new Uri(client.Endpoint.Address.ToString()).Port));
             Ui.WaitFor(() => Ui.Main.TimeGrid.ModelRows.OfType<TimeEntry>().Any(e => !before.Contains(e) && e.Matter.FileNumber == "2026-0003"), "the new row");
             TimeEntry added = Ui.Get(() => Ui.Main.TimeGrid.ModelRows.OfType<TimeEntry>().Single(e => !before.Contains(e)));
             Assert.Same(App.Worksheets.ActiveWorksheet, added.Owner);
