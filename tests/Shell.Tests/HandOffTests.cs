@@ -133,7 +133,7 @@ namespace Leap.Timesheet.Tests
             IPAddress outside = NetworkInterface.GetAllNetworkInterfaces().SelectMany(n => n.GetIPProperties().UnicastAddresses).Select(a => a.Address)
                 .FirstOrDefault(a => a.AddressFamily == AddressFamily.InterNetwork && !IPAddress.IsLoopback(a));
             if (outside != null)
-                Assert.Throws<SocketException>(() => new TcpClient().Connect(outside, new Uri(client.Endpoint.Address.ToString()).Port));
+                Assert.Throws<SocketException>(() => { using (var probe = new TcpClient()) probe.Connect(outside, client.Endpoint.Address.Uri.Port); });
             Ui.WaitFor(() => Ui.Main.TimeGrid.ModelRows.OfType<TimeEntry>().Any(e => !before.Contains(e) && e.Matter.FileNumber == "2026-0003"), "the new row");
             TimeEntry added = Ui.Get(() => Ui.Main.TimeGrid.ModelRows.OfType<TimeEntry>().Single(e => !before.Contains(e)));
             Assert.Same(App.Worksheets.ActiveWorksheet, added.Owner);
